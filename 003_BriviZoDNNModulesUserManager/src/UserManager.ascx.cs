@@ -15,7 +15,6 @@ namespace BriviZo.DNN.Modules.UserManager
   using DotNetNuke.Entities.Users;
   using DotNetNuke.Entities.Modules;
   using DotNetNuke.Entities.Portals;
-  using DotNetNuke.Entities.Tabs;
   using DotNetNuke.Security.Roles;
   using DotNetNuke.Framework.Providers; 
   using DotNetNuke.Services.Exceptions;

@@ -15,7 +15,6 @@ namespace BriviZo.DNN.Modules.UserManager
     using DotNetNuke.Entities.Portals;
     using DotNetNuke.Entities.Modules;
     using DotNetNuke.Services.Exceptions;
-    using DotNetNuke.Entities.Modules.Actions;
 
 	/// <summary>Purpose: Settings
 	/// 

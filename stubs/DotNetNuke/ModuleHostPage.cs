@@ -1,0 +1,60 @@
+// Stand-in for the part of DotNetNuke 4 that puts a module on a page: Default.aspx?mid=N shows
+// module instance N's view control, &ctl=Settings its settings control with Update and Cancel.
+// The controls of each instance are named in the site's web.config (appSettings "ModuleN":
+// view control;settings control).
+namespace DotNetNuke.Framework
+{
+    using System;
+    using System.Configuration;
+    using System.Web.UI;
+    using System.Web.UI.WebControls;
+    using DotNetNuke.Common;
+    using DotNetNuke.Entities.Modules;
+    using DotNetNuke.Entities.Portals;
+
+    public class ModuleHostPage : Page
+    {
+        protected PlaceHolder ContentPane;
+        protected HyperLink lnkSettings;
+        protected LinkButton cmdUpdate;
+        protected HyperLink lnkCancel;
+
+        private ModuleSettingsBase objSettingsControl;
+
+        protected override void OnInit(EventArgs e)
+        {
+            int intModuleId;
+            if (!int.TryParse(Request.QueryString["mid"], out intModuleId))
+                intModuleId = 1;
+            string[] arrControls = ConfigurationManager.AppSettings["Module" + intModuleId].Split(';');
+            bool blnSettings = Request.QueryString["ctl"] == "Settings";
+
+            PortalSettings objPortal = PortalController.LoadPortalSettings();
+            Context.Items["PortalSettings"] = objPortal;
+            PortalModuleBase objModule = (PortalModuleBase)LoadControl(arrControls[blnSettings ? 1 : 0]);
+            objModule.ID = "module";
+            objModule.ModuleConfiguration = new ModuleInfo { ModuleID = intModuleId, TabModuleID = intModuleId, PortalID = objPortal.PortalId };
+            objSettingsControl = objModule as ModuleSettingsBase;
+
+            lnkSettings.Visible = !blnSettings && arrControls.Length > 1;
+            lnkSettings.NavigateUrl = "Default.aspx?mid=" + intModuleId + "&ctl=Settings";
+            cmdUpdate.Visible = lnkCancel.Visible = blnSettings;
+            lnkCancel.NavigateUrl = Globals.NavigateURL();
+            cmdUpdate.Click += cmdUpdate_Click;
+            ContentPane.Controls.Add(objModule);
+            base.OnInit(e);
+        }
+
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            if (objSettingsControl != null)
+                objSettingsControl.LoadSettings();
+        }
+
+        private void cmdUpdate_Click(object sender, EventArgs e)
+        {
+            objSettingsControl.UpdateSettings();
+        }
+    }
+}
