@@ -75,9 +75,18 @@ INSERT INTO users (username, firstname, lastname, displayname, email, password) 
     ('admin', 'Ada', 'Admin', 'Admin Ada', 'admin@example.org', 'admin1'),
     ('jdoe', 'John', 'Doe', 'Doe John', 'jdoe@example.org', 'doe123'),
     ('msmith', 'Mary', 'Smith', 'Smith Mary', 'msmith@example.org', 'smith123'),
-    ('pbrown', 'Peter', 'Brown', 'Brown Peter', 'pbrown@example.org', 'brown123');
+    ('pbrown', 'Peter', 'Brown', 'Brown Peter', 'pbrown@example.org', 'brown123'),
+    ('agarcia', 'Anna', 'Garcia', 'Garcia Anna', 'agarcia@example.org', 'garcia123'),
+    ('bmiller', 'Ben', 'Miller', 'Miller Ben', 'bmiller@example.org', 'miller123'),
+    ('cwilson', 'Clara', 'Wilson', 'Wilson Clara', 'cwilson@example.org', 'wilson123'),
+    ('dmoore', 'David', 'Moore', 'Moore David', 'dmoore@example.org', 'moore123'),
+    ('etaylor', 'Emma', 'Taylor', 'Taylor Emma', 'etaylor@example.org', 'taylor123'),
+    ('fanderson', 'Frank', 'Anderson', 'Anderson Frank', 'fanderson@example.org', 'anderson123'),
+    ('gthomas', 'Grace', 'Thomas', 'Thomas Grace', 'gthomas@example.org', 'thomas123'),
+    ('hjackson', 'Henry', 'Jackson', 'Jackson Henry', 'hjackson@example.org', 'jackson123');
 INSERT INTO userportals SELECT userid, 0 FROM users;
-INSERT INTO userroles (userid, roleid) VALUES (1, 1), (1, 2), (2, 2), (2, 3), (3, 2), (3, 13), (4, 2);
+INSERT INTO userroles (userid, roleid) VALUES (1, 1), (1, 2), (2, 2), (2, 3), (3, 2), (3, 13);
+INSERT INTO userroles (userid, roleid) SELECT userid, 2 FROM users WHERE userid > 3;
 
 INSERT INTO lists (listname, value, text, parentkey) VALUES
     ('Country', 'US', 'United States', ''),
@@ -101,3 +110,8 @@ INSERT INTO lists (listname, value, text, parentkey) VALUES
     ('TimeZone', '330', '(GMT +5:30) New Delhi', ''),
     ('TimeZone', '480', '(GMT +8:00) Beijing, Singapore', ''),
     ('TimeZone', '540', '(GMT +9:00) Tokyo', '');
+
+INSERT INTO userprofile (userid, propertyname, propertyvalue) VALUES
+    (2, 'PanelNo', '1001'), (2, 'OstWest', 'O'), (2, 'IMSRegion', 'Nord'), (2, 'UGK', 'A'), (2, 'RPMCode', 'R17'),
+    (2, 'Street', '1 Main Street'), (2, 'Country', 'United States'), (2, 'Region', 'Texas'), (2, 'TimeZone', '-360'),
+    (3, 'OstWest', 'W');

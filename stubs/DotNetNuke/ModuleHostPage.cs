@@ -58,3 +58,34 @@ namespace DotNetNuke.Framework
         }
     }
 }
+
+namespace DotNetNuke.Framework
+{
+    using System;
+    using System.Web.UI;
+
+    /// <summary>
+    /// The sites map asp:DataGrid to this grid (web.config, tagMapping). Mono's FindControl goes on
+    /// to the naming containers above when an item does not hold the name; ASP.NET stops at the
+    /// item. This grid keeps its items' look-ups to what the grid itself holds.
+    /// </summary>
+    public class DataGrid : System.Web.UI.WebControls.DataGrid
+    {
+        protected override Control FindControl(string id, int pathOffset)
+        {
+            return pathOffset == 0 && id.IndexOf(IdSeparator) < 0 ? FindChild(this, id) : base.FindControl(id, pathOffset);
+        }
+
+        private static Control FindChild(Control objParent, string id)
+        {
+            foreach (Control objChild in objParent.Controls)
+            {
+                Control objFound = string.Equals(objChild.ID, id, StringComparison.OrdinalIgnoreCase) ? objChild
+                    : objChild is INamingContainer ? null : FindChild(objChild, id);
+                if (objFound != null)
+                    return objFound;
+            }
+            return null;
+        }
+    }
+}
