@@ -126,13 +126,13 @@ namespace BriviZo.DNN.Modules.UserManager
 			string strAllowEditUsers = (string)TabModuleSettings["alloweditusers"];
 			string strAllowDeleteUsers = (string)TabModuleSettings["allowdeleteusers"];
 
-			// Missing settings fall back to "false" so that Convert.ToBoolean does not throw.
-			// Stored values are assumed to be the "True" or "False" produced by bool.ToString in
-			// SaveChanges.
+			// Missing settings fall back to what the views use ("true", but "false" for deleting users
+			// and for all roles), so that Convert.ToBoolean does not throw. Stored values are assumed
+			// to be the "True" or "False" produced by bool.ToString in SaveChanges.
 			if (strAllowAddUsers == null)
-				strAllowAddUsers = "false";
+				strAllowAddUsers = "true";
 			if (strAllowEditUsers == null)
-				strAllowEditUsers = "false";
+				strAllowEditUsers = "true";
 			if (strAllowDeleteUsers == null)
 				strAllowDeleteUsers = "false";
 			// An empty list matches no role, so on a fresh module every role starts unchecked.
@@ -143,9 +143,9 @@ namespace BriviZo.DNN.Modules.UserManager
 			if (strAllRolesEnabled == null)
 				strAllRolesEnabled = "false";
 			if (strAllUsersEnabled == null)
-				strAllUsersEnabled = "false";
+				strAllUsersEnabled = "true";
 			if (strDisableAdministrators == null)
-				strDisableAdministrators = "false";
+				strDisableAdministrators = "true";
 
 			// and fill the checkboxes.
 			cbAllRolesEnabled.Checked = Convert.ToBoolean(strAllRolesEnabled);

@@ -362,8 +362,6 @@ private DataTable GetLettersTable()
                   grdUsersList.Columns[7].Visible = Convert.ToBoolean(bolEditUsers);
                   grdUsersList.Columns[8].Visible = Convert.ToBoolean(bolDeleteUsers);
                   
-                  btnAddUser.Visible = true;
-                  
             }
             catch ( Exception exc )
             {
@@ -573,7 +571,11 @@ private DataTable GetLettersTable()
 
 		private void resetPassword_Click(object sender, System.EventArgs e)
     {
-            lblError.Text += "TODO : Neues Passwort generieren";
+            UserController objUsers = new UserController();
+            UserInfo objUser = objUsers.GetUser(PortalId, Convert.ToInt32(invUserID.Text));
+            objUser.Membership.Password = UserController.GeneratePassword();
+            objUsers.UpdateUser(objUser);
+            DrawEditPages();
     }
 
   	private void btnSearch_Click(object sender, System.EventArgs e)

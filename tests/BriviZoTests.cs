@@ -1,0 +1,185 @@
+using System.Linq;
+using Xunit;
+
+/// <summary>001, the BriviZo view (mid=1) and its Settings, through the site.</summary>
+public class BriviZoTests
+{
+    const string Site001 = "001";
+
+    static Site View() { Site.ResetSettings(Site001, 1); return Site.Open(Site001, "mid=1"); }
+
+    static Site Search(Site page, string text) => page.Set("tbSearch", text).PostBack("btnSearch");
+
+    [Fact] // issue 3, B1
+    public void ListShowsUsersWithFullNamesAndRolesButNotTheAdministrator()
+    {
+        var page = View();
+        Assert.Contains("Registered Users,Editors,", page.Row("Doe, John"));
+        Assert.Contains("Registered Users,Translators,", page.Row("Smith, Mary"));
+        Assert.Null(page.Row("admin"));
+        Assert.Contains("checked", page.Row("jdoe"));
+    }
+
+    [Fact] // B2
+    public void LettersFilterAndFollowTheSearchField()
+    {
+        var page = View();
+        page = page.PostBack(page.Link("j"));
+        Assert.Equal(new[] { "jdoe" }, page.Column(2));
+        page = page.Set("ddlSearchField", "lastname").PostBack("ddlSearchField");
+        Assert.Contains(">S</a>", page.Html);
+        Assert.DoesNotContain(">j</a>", page.Html);
+    }
+
+
+    [Fact] // B3
+    public void SearchInTheChosenFieldAndDisplayAll()
+    {
+        var page = Search(View().Set("ddlSearchField", "lastname"), "mit");
+        Assert.Equal(new[] { "msmith" }, page.Column(2));
+        page = page.PostBack("btnDisplayAll");
+        Assert.Equal("", page.Value("tbSearch"));
+        Assert.True(page.Column(2).Count > 1);
+    }
+
+    [Fact] // B4
+    public void SortPageAndPageSize()
+    {
+        var page = View().PostBack("grdUsersList$ctl01$ctl01");
+        var names = page.Column(1);
+        Assert.Equal(10, names.Count);
+        Assert.Equal(string.Join("|", names.OrderBy(n => n, System.StringComparer.Ordinal)), string.Join("|", names));
+        var second = page.PostBack(page.Link("2"));
+        Assert.NotEmpty(second.Column(1));
+        Assert.Empty(second.Column(1).Intersect(names));
+        Assert.True(page.Set("ddlPageSize", "20").PostBack("ddlPageSize").Column(1).Count > 10);
+    }
+}
+
+public class BriviZoEditTests
+{
+    const string Site001 = "001";
+
+    static Site View() { Site.ResetSettings(Site001, 1); return Site.Open(Site001, "mid=1"); }
+
+    static Site Search(Site page, string login) => page.Set("ddlSearchField", "username").Set("tbSearch", login).PostBack("btnSearch");
+
+    static Site Edit(string login) { var page = Search(View(), login); return page.PostBack(page.InRow(login, "btnEdit")); }
+
+    [Fact] // B5
+    public void AddUserWithRolesAndRefuseAnEmptyLogin()
+    {
+        var form = View().PostBack("btnAddUser");
+        var refused = form.Set("tbLogin", "").Click("btnSaveChanges");
+        Assert.True(refused.Refused("vldLogin"));
+        Assert.Equal("0", Site.Sql(Site001, "SELECT count(*) FROM users WHERE username = ''"));
+        var list = refused.Set("tbLogin", "bnew").Set("tbEmail", "bnew@example.org").Check("Checkbox1", true)
+            .Check(form.Option("Editors"), true).Check(form.Option("Translators"), true).Click("btnSaveChanges");
+        var row = Search(list, "bnew").Row("bnew");
+        Assert.Contains("Editors,Translators,", row);
+        Assert.Contains("checked", row);
+        Assert.NotEqual("", Site.Sql(Site001, "SELECT password FROM users WHERE username = 'bnew'"));
+    }
+
+    [Fact] // B6
+    public void EditUserEmailActivatedAndRoles()
+    {
+        var form = Edit("etaylor");
+        Assert.Equal("etaylor@example.org", form.Value("tbEmail"));
+        Assert.Equal("taylor123", form.Value("tbPassword"));
+        Assert.True(form.Checked(form.Option("Registered Users")));
+        var list = form.Set("tbEmail", "emma@example.org").Check("Checkbox1", false)
+            .Check(form.Option("Registered Users"), false).Check(form.Option("Editors"), true).Click("btnSaveChanges");
+        var row = Search(list, "etaylor").Row("etaylor");
+        Assert.Contains("<td>Editors,</td>", row);
+        Assert.DoesNotContain("checked", row);
+        Assert.Equal("emma@example.org", Edit("etaylor").Value("tbEmail"));
+    }
+
+    [Fact] // B7
+    public void ResetPasswordShowsANewGeneratedOne()
+    {
+        var form = Edit("fanderson");
+        string after = form.Click("resetPassword").Value("tbPassword");
+        Assert.False(string.IsNullOrEmpty(after));
+        Assert.NotEqual("anderson123", after);
+        Assert.Equal(after, Edit("fanderson").Value("tbPassword"));
+    }
+}
+
+public class BriviZoSettingsTests
+{
+    const string Site001 = "001";
+
+    /// <summary>Saves the Settings page with these options and the role ids ticked in each column.</summary>
+    static Site SaveSettings(bool allUsers = true, bool hideAdmins = true, bool add = true, bool edit = true, bool delete = false,
+        int[] offered = null, int[] listed = null)
+    {
+        Site.ResetSettings(Site001, 1);
+        var page = Site.Open(Site001, "mid=1&ctl=Settings")
+            .Check("cbAllUsersEnabled", allUsers).Check("cbDisableAdministrators", hideAdmins)
+            .Check("cbAllowAdd", add).Check("cbAllowEdit", edit).Check("cbAllowDelete", delete);
+        foreach (int id in new[] { 1, 2, 3, 13 })
+        {
+            page.Check(page.InRow(id.ToString(), "cbRoleEnabled"), offered?.Contains(id) == true);
+            page.Check(page.InRow(id.ToString(), "cbUserEnabled"), listed?.Contains(id) == true);
+        }
+        return page.PostBack("cmdUpdate");
+    }
+
+    [Fact] // B8
+    public void DeleteUserOnceTheSettingsAllowIt()
+    {
+        Site.ResetSettings(Site001, 1);
+        Assert.Equal("", Site.Open(Site001, "mid=1").InRow("gthomas", "btnDelete"));
+        var page = SaveSettings(delete: true);
+        page = page.PostBack(page.InRow("gthomas", "btnDelete"));
+        Assert.Null(page.Row("gthomas"));
+        Assert.Equal("0", Site.Sql(Site001, "SELECT count(*) FROM users WHERE username = 'gthomas'"));
+    }
+
+    [Fact] // issue 3, S1: the Settings control shows the seeded roles and saves each option, which the view honours
+    public void SettingsAreSavedShownAgainAndHonoured()
+    {
+        Site.ResetSettings(Site001, 1);
+        var settings = Site.Open(Site001, "mid=1&ctl=Settings");
+        foreach (var role in new[] { "Administrators", "Registered Users", "Editors", "Translators" })
+            Assert.Contains("<td>" + role + "</td>", settings.Html);
+        var view = SaveSettings(hideAdmins: false, add: false, edit: false, offered: new[] { 3 });
+        Assert.NotNull(view.Row("admin"));
+        Assert.DoesNotContain("btnAddUser", view.Html);
+        Assert.DoesNotContain("btnEdit", view.Html);
+        settings = Site.Open(Site001, "mid=1&ctl=Settings");
+        Assert.False(settings.Checked("cbDisableAdministrators") || settings.Checked("cbAllowAdd") || settings.Checked("cbAllowEdit"));
+        Assert.True(settings.Checked("cbAllUsersEnabled"));
+        Assert.True(settings.Checked(settings.InRow("3", "cbRoleEnabled")));
+    }
+
+    [Fact] // saved role lists keep ids like 3 and 13 apart; all users off lists only users of ticked roles
+    public void UsersListedOnlyFromTickedRolesWhoseIdsStayApart()
+    {
+        var view = SaveSettings(allUsers: false, offered: new[] { 13 }, listed: new[] { 13 });
+        var logins = view.Column(2);
+        Assert.Contains("msmith", logins);
+        Assert.DoesNotContain("jdoe", logins);
+        Assert.DoesNotContain("pbrown", logins);
+        var settings = Site.Open(Site001, "mid=1&ctl=Settings");
+        Assert.True(settings.Checked(settings.InRow("13", "cbUserEnabled")) && settings.Checked(settings.InRow("13", "cbRoleEnabled")));
+        Assert.False(settings.Checked(settings.InRow("3", "cbUserEnabled")) || settings.Checked(settings.InRow("3", "cbRoleEnabled")));
+    }
+
+    [Fact] // a fresh module's Settings page shows what the view does, so Update without a change keeps it
+    public void FreshSettingsShowWhatTheViewDoes()
+    {
+        Site.ResetSettings(Site001, 1);
+        var settings = Site.Open(Site001, "mid=1&ctl=Settings");
+        Assert.True(settings.Checked("cbAllUsersEnabled") && settings.Checked("cbDisableAdministrators")
+            && settings.Checked("cbAllowAdd") && settings.Checked("cbAllowEdit"));
+        Assert.False(settings.Checked("cbAllowDelete") || settings.Checked("cbAllRolesEnabled"));
+        var view = settings.PostBack("cmdUpdate");
+        Assert.Contains("btnAddUser", view.Html);
+        Assert.Contains("btnEdit", view.Html);
+        Assert.NotNull(view.Row("Doe, John"));
+        Assert.Null(view.Row("admin"));
+    }
+}
