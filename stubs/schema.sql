@@ -60,7 +60,7 @@ CREATE TABLE tabmodulesettings (
 -- Lists: countries, their regions (parentkey Country.XX) and time zones (value: offset in minutes).
 CREATE TABLE lists (
     entryid serial PRIMARY KEY,
-    listname citext NOT NULL,
+    listname text NOT NULL,
     value text NOT NULL,
     text text NOT NULL,
     parentkey text NOT NULL DEFAULT ''
@@ -83,7 +83,10 @@ INSERT INTO users (username, firstname, lastname, displayname, email, password) 
     ('etaylor', 'Emma', 'Taylor', 'Taylor Emma', 'etaylor@example.org', 'taylor123'),
     ('fanderson', 'Frank', 'Anderson', 'Anderson Frank', 'fanderson@example.org', 'anderson123'),
     ('gthomas', 'Grace', 'Thomas', 'Thomas Grace', 'gthomas@example.org', 'thomas123'),
-    ('hjackson', 'Henry', 'Jackson', 'Jackson Henry', 'hjackson@example.org', 'jackson123');
+    ('hjackson', 'Henry', 'Jackson', 'Jackson Henry', 'hjackson@example.org', 'jackson123'),
+    ('ibaker', 'Irene', 'Baker', 'Baker Irene', 'ibaker@example.org', 'baker123'),
+    ('kclark', 'Karl', 'Clark', 'Clark Karl', 'kclark@example.org', 'clark123'),
+    ('lwright', 'Lena', 'Wright', 'Wright Lena', 'lwright@example.org', 'wright123');
 INSERT INTO userportals SELECT userid, 0 FROM users;
 INSERT INTO userroles (userid, roleid) VALUES (1, 1), (1, 2), (2, 2), (2, 3), (3, 2), (3, 13);
 INSERT INTO userroles (userid, roleid) SELECT userid, 2 FROM users WHERE userid > 3;

@@ -26,6 +26,7 @@ fi
 dotnet build -nologo -v q "$site"/*.csproj
 
 run=$(mktemp -d /tmp/site.XXXXXX)
+chmod 755 "$run"  # nginx workers keep large request bodies there
 cat > "$run/nginx.conf" <<EOF
 daemon off;
 pid $run/nginx.pid;

@@ -111,28 +111,12 @@ public class BriviZoSettingsTests
 {
     const string Site001 = "001";
 
-    /// <summary>Saves the Settings page with these options and the role ids ticked in each column.</summary>
-    static Site SaveSettings(bool allUsers = true, bool hideAdmins = true, bool add = true, bool edit = true, bool delete = false,
-        int[] offered = null, int[] listed = null)
-    {
-        Site.ResetSettings(Site001, 1);
-        var page = Site.Open(Site001, "mid=1&ctl=Settings")
-            .Check("cbAllUsersEnabled", allUsers).Check("cbDisableAdministrators", hideAdmins)
-            .Check("cbAllowAdd", add).Check("cbAllowEdit", edit).Check("cbAllowDelete", delete);
-        foreach (int id in new[] { 1, 2, 3, 13 })
-        {
-            page.Check(page.InRow(id.ToString(), "cbRoleEnabled"), offered?.Contains(id) == true);
-            page.Check(page.InRow(id.ToString(), "cbUserEnabled"), listed?.Contains(id) == true);
-        }
-        return page.PostBack("cmdUpdate");
-    }
-
     [Fact] // B8
     public void DeleteUserOnceTheSettingsAllowIt()
     {
         Site.ResetSettings(Site001, 1);
         Assert.Equal("", Site.Open(Site001, "mid=1").InRow("gthomas", "btnDelete"));
-        var page = SaveSettings(delete: true);
+        var page = Site.SaveSettings(1, delete: true);
         page = page.PostBack(page.InRow("gthomas", "btnDelete"));
         Assert.Null(page.Row("gthomas"));
         Assert.Equal("0", Site.Sql(Site001, "SELECT count(*) FROM users WHERE username = 'gthomas'"));
@@ -145,7 +129,7 @@ public class BriviZoSettingsTests
         var settings = Site.Open(Site001, "mid=1&ctl=Settings");
         foreach (var role in new[] { "Administrators", "Registered Users", "Editors", "Translators" })
             Assert.Contains("<td>" + role + "</td>", settings.Html);
-        var view = SaveSettings(hideAdmins: false, add: false, edit: false, offered: new[] { 3 });
+        var view = Site.SaveSettings(1, hideAdmins: false, add: false, edit: false, offered: new[] { 3 });
         Assert.NotNull(view.Row("admin"));
         Assert.DoesNotContain("btnAddUser", view.Html);
         Assert.DoesNotContain("btnEdit", view.Html);
@@ -158,7 +142,7 @@ public class BriviZoSettingsTests
     [Fact] // saved role lists keep ids like 3 and 13 apart; all users off lists only users of ticked roles
     public void UsersListedOnlyFromTickedRolesWhoseIdsStayApart()
     {
-        var view = SaveSettings(allUsers: false, offered: new[] { 13 }, listed: new[] { 13 });
+        var view = Site.SaveSettings(1, allUsers: false, offered: new[] { 13 }, listed: new[] { 13 });
         var logins = view.Column(2);
         Assert.Contains("msmith", logins);
         Assert.DoesNotContain("jdoe", logins);

@@ -25,6 +25,22 @@ public class Site
     /// <summary>Clears the saved settings of a module instance, so that it is fresh.</summary>
     public static void ResetSettings(string site, int mid) => Sql(site, "DELETE FROM tabmodulesettings WHERE tabmoduleid = " + mid);
 
+/// <summary>Saves the Settings page with these options and the role ids ticked in each column.</summary>
+    public static Site SaveSettings(int mid, bool allUsers = true, bool hideAdmins = true, bool add = true, bool edit = true, bool delete = false,
+        int[] offered = null, int[] listed = null)
+    {
+        ResetSettings("001", mid);
+        var page = Open("001", $"mid={mid}&ctl=Settings")
+            .Check("cbAllUsersEnabled", allUsers).Check("cbDisableAdministrators", hideAdmins)
+            .Check("cbAllowAdd", add).Check("cbAllowEdit", edit).Check("cbAllowDelete", delete);
+        foreach (int id in new[] { 1, 2, 3, 13 })
+        {
+            page.Check(page.InRow(id.ToString(), "cbRoleEnabled"), offered?.Contains(id) == true);
+            page.Check(page.InRow(id.ToString(), "cbUserEnabled"), listed?.Contains(id) == true);
+        }
+        return page.PostBack("cmdUpdate");
+    }
+
     public static string Sql(string site, string sql)
     {
         var psi = new ProcessStartInfo("psql", $"-h localhost -U dnn -d brivizo_{site} -tAc \"{sql}\"") { RedirectStandardOutput = true };
@@ -108,7 +124,7 @@ public class Site
     /// <summary>The texts of one column of the user grid, in order.</summary>
     public List<string> Column(int index) =>
         Regex.Matches(Html, @"<tr>\s*(<td>.*?)</tr>", RegexOptions.Singleline).Select(r => Regex.Matches(r.Groups[1].Value, @"<td[^>]*>(.*?)</td>", RegexOptions.Singleline))
-            .Where(c => c.Count > Math.Max(index, 2) && !c[0].Value.Contains("__doPostBack")).Select(c => c[index].Groups[1].Value).ToList();
+            .Where(c => c.Count > Math.Max(index, 1) && !c[0].Value.Contains("__doPostBack")).Select(c => c[index].Groups[1].Value).ToList();
 
     /// <summary>The post back target of the link with this text (a letter, a page number).</summary>
     public string Link(string text) => Regex.Match(Html, @"__doPostBack\('([^']*)',''\)"">" + Regex.Escape(text) + "</a>").Groups[1].Value;

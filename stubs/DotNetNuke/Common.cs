@@ -46,7 +46,7 @@ namespace DotNetNuke.Common.Lists
         {
             ArrayList arrEntries = new ArrayList();
             using (IDataReader dr = DataProvider.Instance().ExecuteReader(
-                "SELECT value, text FROM lists WHERE listname = @p0 AND (@p1 = '' OR value = @p1) AND parentkey = @p2 ORDER BY entryid",
+                "SELECT value, text FROM lists WHERE lower(listname) = lower(@p0) AND (@p1 = '' OR value = @p1) AND parentkey = @p2 ORDER BY entryid",
                 ListName, Value, ParentKey))
             {
                 while (dr.Read())

@@ -113,7 +113,7 @@ namespace DotNetNuke.Entities.Users
 
         public UserInfo GetUserByUsername(int PortalId, string Username)
         {
-            return FindUser(UserQuery + "u.username = @p1", PortalId, Username);
+            return FindUser(UserQuery + "u.username = @p1::citext", PortalId, Username);
         }
 
         public static UserInfo GetUserByName(int PortalId, string Username)
@@ -129,7 +129,7 @@ namespace DotNetNuke.Entities.Users
             if (string.IsNullOrEmpty(objUser.Membership.Password))
                 return -(int)MembershipCreateStatus.InvalidPassword;
             DataProvider objData = DataProvider.Instance();
-            if (Convert.ToInt32(objData.ExecuteScalar("SELECT count(*) FROM users WHERE username = @p0", objUser.Username)) > 0)
+            if (Convert.ToInt32(objData.ExecuteScalar("SELECT count(*) FROM users WHERE username = @p0::citext", objUser.Username)) > 0)
                 return -(int)MembershipCreateStatus.DuplicateUserName;
             objUser.UserID = Convert.ToInt32(objData.ExecuteScalar(
                 "INSERT INTO users (username, firstname, lastname, displayname, email, password, approved) " +
@@ -152,7 +152,7 @@ namespace DotNetNuke.Entities.Users
         {
             DataProvider objData = DataProvider.Instance();
             if (objUser.UserID <= 0)
-                objUser.UserID = Convert.ToInt32(objData.ExecuteScalar("SELECT userid FROM users WHERE username = @p0", objUser.Username));
+                objUser.UserID = Convert.ToInt32(objData.ExecuteScalar("SELECT userid FROM users WHERE username = @p0::citext", objUser.Username));
             objData.ExecuteNonQuery(
                 "UPDATE users SET firstname = COALESCE(@p1, firstname), lastname = COALESCE(@p2, lastname), " +
                 "displayname = COALESCE(@p3, displayname), email = COALESCE(@p4, email), " +
