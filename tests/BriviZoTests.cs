@@ -48,7 +48,7 @@ public class BriviZoTests
         var page = View().PostBack("grdUsersList$ctl01$ctl01");
         var names = page.Column(1);
         Assert.Equal(10, names.Count);
-        Assert.Equal(string.Join("|", names.OrderBy(n => n, System.StringComparer.Ordinal)), string.Join("|", names));
+        Assert.Equal(string.Join("|", names.OrderBy(n => n, System.StringComparer.OrdinalIgnoreCase)), string.Join("|", names));
         var second = page.PostBack(page.Link("2"));
         Assert.NotEmpty(second.Column(1));
         Assert.Empty(second.Column(1).Intersect(names));

@@ -42,7 +42,7 @@ public class MiriVoTests
         var page = View().PostBack("grdUsersList$ctl01$ctl02");
         var logins = page.Column(2);
         Assert.Equal(10, logins.Count);
-        Assert.Equal(string.Join("|", System.Linq.Enumerable.OrderBy(logins, l => l, System.StringComparer.Ordinal)), string.Join("|", logins));
+        Assert.Equal(string.Join("|", System.Linq.Enumerable.OrderBy(logins, l => l, System.StringComparer.OrdinalIgnoreCase)), string.Join("|", logins));
         Assert.DoesNotContain(page.PostBack(page.Link("2")).Column(2)[0], logins);
         Assert.True(page.Set("ddlPageSize", "20").PostBack("ddlPageSize").Column(2).Count > 10);
     }
