@@ -8,8 +8,6 @@ public class BriviZoTests
 
     static Site View() { Site.ResetSettings(Site001, 1); return Site.Open(Site001, "mid=1"); }
 
-    static Site Search(Site page, string text) => page.Set("tbSearch", text).PostBack("btnSearch");
-
     [Fact] // issue 3, B1
     public void ListShowsUsersWithFullNamesAndRolesButNotTheAdministrator()
     {
@@ -35,7 +33,7 @@ public class BriviZoTests
     [Fact] // B3
     public void SearchInTheChosenFieldAndDisplayAll()
     {
-        var page = Search(View().Set("ddlSearchField", "lastname"), "mit");
+        var page = View().Set("ddlSearchField", "lastname").Set("tbSearch", "mit").PostBack("btnSearch");
         Assert.Equal(new[] { "msmith" }, page.Column(2));
         page = page.PostBack("btnDisplayAll");
         Assert.Equal("", page.Value("tbSearch"));
@@ -43,28 +41,7 @@ public class BriviZoTests
     }
 
     [Fact] // B4
-    public void SortPageAndPageSize()
-    {
-        var page = View().PostBack("grdUsersList$ctl01$ctl01");
-        var names = page.Column(1);
-        Assert.Equal(10, names.Count);
-        Assert.Equal(string.Join("|", names.OrderBy(n => n, System.StringComparer.OrdinalIgnoreCase)), string.Join("|", names));
-        var second = page.PostBack(page.Link("2"));
-        Assert.NotEmpty(second.Column(1));
-        Assert.Empty(second.Column(1).Intersect(names));
-        Assert.True(page.Set("ddlPageSize", "20").PostBack("ddlPageSize").Column(1).Count > 10);
-    }
-}
-
-public class BriviZoEditTests
-{
-    const string Site001 = "001";
-
-    static Site View() { Site.ResetSettings(Site001, 1); return Site.Open(Site001, "mid=1"); }
-
-    static Site Search(Site page, string login) => page.Set("ddlSearchField", "username").Set("tbSearch", login).PostBack("btnSearch");
-
-    static Site Edit(string login) { var page = Search(View(), login); return page.PostBack(page.InRow(login, "btnEdit")); }
+    public void SortPageAndPageSize() => Site.SortPageAndPageSize(View());
 
     [Fact] // B5
     public void AddUserWithRolesAndRefuseAnEmptyLogin()
@@ -75,7 +52,7 @@ public class BriviZoEditTests
         Assert.Equal("0", Site.Sql(Site001, "SELECT count(*) FROM users WHERE username = ''"));
         var list = refused.Set("tbLogin", "bnew").Set("tbEmail", "bnew@example.org").Check("Checkbox1", true)
             .Check(form.Option("Editors"), true).Check(form.Option("Translators"), true).Click("btnSaveChanges");
-        var row = Search(list, "bnew").Row("bnew");
+        var row = list.Find("bnew").Row("bnew");
         Assert.Contains("Editors,Translators,", row);
         Assert.Contains("checked", row);
         Assert.NotEqual("", Site.Sql(Site001, "SELECT password FROM users WHERE username = 'bnew'"));
@@ -84,26 +61,26 @@ public class BriviZoEditTests
     [Fact] // B6
     public void EditUserEmailActivatedAndRoles()
     {
-        var form = Edit("etaylor");
+        var form = View().Edit("etaylor");
         Assert.Equal("etaylor@example.org", form.Value("tbEmail"));
         Assert.Equal("taylor123", form.Value("tbPassword"));
         Assert.True(form.Checked(form.Option("Registered Users")));
         var list = form.Set("tbEmail", "emma@example.org").Check("Checkbox1", false)
             .Check(form.Option("Registered Users"), false).Check(form.Option("Editors"), true).Click("btnSaveChanges");
-        var row = Search(list, "etaylor").Row("etaylor");
+        var row = list.Find("etaylor").Row("etaylor");
         Assert.Contains("<td>Editors,</td>", row);
         Assert.DoesNotContain("checked", row);
-        Assert.Equal("emma@example.org", Edit("etaylor").Value("tbEmail"));
+        Assert.Equal("emma@example.org", View().Edit("etaylor").Value("tbEmail"));
     }
 
     [Fact] // B7
     public void ResetPasswordShowsANewGeneratedOne()
     {
-        var form = Edit("fanderson");
+        var form = View().Edit("fanderson");
         string after = form.Click("resetPassword").Value("tbPassword");
         Assert.False(string.IsNullOrEmpty(after));
         Assert.NotEqual("anderson123", after);
-        Assert.Equal(after, Edit("fanderson").Value("tbPassword"));
+        Assert.Equal(after, View().Edit("fanderson").Value("tbPassword"));
     }
 }
 

@@ -7,10 +7,6 @@ public class MiriVoTests
 
     static Site View() { Site.ResetSettings(Site001, 2); return Site.Open(Site001, "mid=2"); }
 
-    static Site Search(Site page, string login) => page.Set("ddlSearchField", "username").Set("tbSearch", login).PostBack("btnSearch");
-
-    static Site Edit(Site page, string login) { page = Search(page, login); return page.PostBack(page.InRow(login, "btnEdit")); }
-
     static Site NewUser(string login, string password = "pw1") => View().PostBack("btnAddUser")
         .Set("tbFirstName", "Olga").Set("tbLastName", "Quinn").Set("tbEmail", login + "@example.org").Set("tbLogin", login)
         .Set("tbPassword", password).Set("tbConfirmation", password);
@@ -37,15 +33,7 @@ public class MiriVoTests
     }
 
     [Fact] // M3
-    public void SortPageAndPageSize()
-    {
-        var page = View().PostBack("grdUsersList$ctl01$ctl02");
-        var logins = page.Column(2);
-        Assert.Equal(10, logins.Count);
-        Assert.Equal(string.Join("|", System.Linq.Enumerable.OrderBy(logins, l => l, System.StringComparer.OrdinalIgnoreCase)), string.Join("|", logins));
-        Assert.DoesNotContain(page.PostBack(page.Link("2")).Column(2)[0], logins);
-        Assert.True(page.Set("ddlPageSize", "20").PostBack("ddlPageSize").Column(2).Count > 10);
-    }
+    public void SortPageAndPageSize() => Site.SortPageAndPageSize(View());
 
     [Fact] // M4: every field saved, the region list following the country
     public void AddUserWithAllFields()
@@ -60,7 +48,7 @@ public class MiriVoTests
             .Set("tbPassword", "pw1").Set("tbConfirmation", "pw1"); // password boxes come back empty after a post back
         var list = form.PostBack("btnSaveChanges");
         Assert.Equal("", list.Error);
-        Assert.Contains("checked", Search(list, "oquinn").Row("Quinn, Olga"));
+        Assert.Contains("checked", list.Find("oquinn").Row("Quinn, Olga"));
         Assert.Equal("Germany|Bayern|111|222|333|Hauptstr. 1|4b|80331|120|pw1", Site.Sql(Site001,
             "SELECT string_agg(propertyvalue, '|' ORDER BY array_position(ARRAY['Country','Region','Telephone','Cell','Fax','Street','Unit','PostalCode','TimeZone'], propertyname)) || '|' || password " +
             "FROM userprofile p JOIN users u USING (userid) WHERE username = 'oquinn' AND propertyname NOT IN ('FirstName','LastName') GROUP BY password"));
@@ -80,14 +68,14 @@ public class MiriVoTests
     [Fact] // M5: each field drawn back as saved, a new password set
     public void EditUserAndChangeThePassword()
     {
-        var form = Edit(View(), "bmiller");
+        var form = View().Edit("bmiller");
         Assert.Equal("Ben", form.Value("tbFirstName"));
         Assert.Equal("Miller", form.Value("tbLastName"));
         form = form.Set("tbLastName", "Millar").Set("tbTelephone", "555").Set("ddlCountries", "DE").PostBack("ddlCountries").Set("ddlRegions", "BE").Set("ddlTimeZones", "-300")
             .Set("tbPassword", "secret9").Set("tbConfirmation", "secret9").PostBack("btnSaveChanges");
         Assert.Equal("", form.Error);
         Assert.Equal("secret9", Site.Sql(Site001, "SELECT password FROM users WHERE username = 'bmiller'"));
-        form = Edit(form, "bmiller");
+        form = form.Edit("bmiller");
         Assert.Equal("Millar", form.Value("tbLastName"));
         Assert.Equal("555", form.Value("tbTelephone"));
         Assert.Equal("DE|BE|-300", form.Value("ddlCountries") + "|" + form.Value("ddlRegions") + "|" + form.Value("ddlTimeZones"));
@@ -98,21 +86,21 @@ public class MiriVoTests
     {
         Assert.DoesNotContain("btnRoles", View().PostBack("btnAddUser").Html);
         var page = Site.SaveSettings(2, offered: new[] { 3, 13 });
-        var roles = Edit(page, "cwilson").PostBack("btnRoles");
+        var roles = page.Edit("cwilson").PostBack("btnRoles");
         Assert.Equal(new[] { "Role", "Editors", "Translators" }, roles.Column(0)); // its header, then the offered roles
         var list = roles.Check(roles.InRow("Editors", "cbChecked"), true).PostBack("btnSaveChanges");
-        Assert.Contains("Registered Users,Editors,", Search(list, "cwilson").Row("cwilson"));
-        roles = Edit(list, "cwilson").PostBack("btnRoles");
+        Assert.Contains("Registered Users,Editors,", list.Find("cwilson").Row("cwilson"));
+        roles = list.Edit("cwilson").PostBack("btnRoles");
         Assert.True(roles.Checked(roles.InRow("Editors", "cbChecked")));
         list = roles.Check(roles.InRow("Editors", "cbChecked"), false).PostBack("btnSaveChanges");
-        Assert.Contains("<td>Registered Users,</td>", Search(list, "cwilson").Row("cwilson"));
+        Assert.Contains("<td>Registered Users,</td>", list.Find("cwilson").Row("cwilson"));
     }
 
     [Fact] // M7
     public void DeleteUserOnceTheSettingsAllowIt()
     {
-        Assert.Equal("", Search(View(), "dmoore").InRow("dmoore", "btnDelete"));
-        var page = Search(Site.SaveSettings(2, delete: true), "dmoore");
+        Assert.Equal("", View().Find("dmoore").InRow("dmoore", "btnDelete"));
+        var page = Site.SaveSettings(2, delete: true).Find("dmoore");
         page = page.PostBack(page.InRow("dmoore", "btnDelete"));
         Assert.Equal("0", Site.Sql(Site001, "SELECT count(*) FROM users WHERE username = 'dmoore'"));
         Assert.Null(page.Row("dmoore"));

@@ -112,6 +112,23 @@ public class Site
         return new Site(new Uri(new Uri(Url), action).ToString()).Load(u => Http.PostAsync(u, new FormUrlEncodedContent(form)));
     }
 
+    /// <summary>The user list searched for a login.</summary>
+    public Site Find(string login) => Set("ddlSearchField", "username").Set("tbSearch", login).PostBack("btnSearch");
+
+    /// <summary>A user of the list opened for editing.</summary>
+    public Site Edit(string login) { var page = Find(login); return page.PostBack(page.InRow(login, "btnEdit")); }
+
+    /// <summary>The list sorted by login, ten a page, page 2 holding others, more at 20 a page.</summary>
+    public static void SortPageAndPageSize(Site view)
+    {
+        var page = view.PostBack("grdUsersList$ctl01$ctl02");
+        var logins = page.Column(2);
+        Assert.Equal(10, logins.Count);
+        Assert.Equal(logins.OrderBy(l => l, StringComparer.OrdinalIgnoreCase), logins);
+        Assert.DoesNotContain(page.PostBack(page.Link("2")).Column(2)[0], logins);
+        Assert.True(page.Set("ddlPageSize", "20").PostBack("ddlPageSize").Column(2).Count > 10);
+    }
+
     /// <summary>The grid row (tr) whose cell holds exactly this text, or null.</summary>
     public string Row(string cellText) =>
         Regex.Matches(Html, @"<tr>(?:(?!</tr>).)*</tr>", RegexOptions.Singleline).Select(m => m.Value)

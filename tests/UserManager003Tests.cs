@@ -8,10 +8,6 @@ public class UserManager003Tests
 
     static Site View() => Site.Open(Site003, "mid=1");
 
-    static Site Search(Site page, string login) => page.Set("ddlSearchField", "username").Set("tbSearch", login).PostBack("btnSearch");
-
-    static Site Edit(string login) { var page = Search(View(), login); return page.PostBack(page.InRow(login, "btnEdit")); }
-
     [Fact] // issue 3, U1; O and W shown as Ost and West
     public void ListShowsProfilePropertiesRolesAndActivated()
     {
@@ -36,15 +32,7 @@ public class UserManager003Tests
     }
 
     [Fact] // U3
-    public void SortPageAndPageSize()
-    {
-        var page = View().PostBack("grdUsersList$ctl01$ctl02");
-        var logins = page.Column(2);
-        Assert.Equal(10, logins.Count);
-        Assert.Equal(logins.OrderBy(l => l, System.StringComparer.OrdinalIgnoreCase), logins);
-        Assert.DoesNotContain(page.PostBack(page.Link("2")).Column(2)[0], logins);
-        Assert.True(page.Set("ddlPageSize", "20").PostBack("ddlPageSize").Column(2).Count > 10);
-    }
+    public void SortPageAndPageSize() => Site.SortPageAndPageSize(View());
 
     [Fact] // U4: generated login and password, a new login on request, profile properties and roles saved
     public void AddUserWithGeneratedLoginProfileAndRoles()
@@ -60,8 +48,8 @@ public class UserManager003Tests
             .Set("dddlimsregion", "Mitte").Set("ddlugk", "B").Check("Checkbox1", true).Check(form.Option("Translators"), true)
             .Click("btnSaveChanges");
         Assert.Equal("", list.Error);
-        Assert.Contains($"<td>{login}</td><td>2002</td><td>West</td><td>Mitte</td><td>B</td><td>R9</td><td>Translators,</td>", Search(list, login).Row(login));
-        Assert.Equal(password, Edit(login).Value("tbPassword"));
+        Assert.Contains($"<td>{login}</td><td>2002</td><td>West</td><td>Mitte</td><td>B</td><td>R9</td><td>Translators,</td>", list.Find(login).Row(login));
+        Assert.Equal(password, View().Edit(login).Value("tbPassword"));
     }
 
     [Fact] // an existing login is refused and not saved again
@@ -75,13 +63,13 @@ public class UserManager003Tests
     [Fact] // U5
     public void EditUserProfileRolesAndPassword()
     {
-        var form = Edit("msmith");
+        var form = View().Edit("msmith");
         Assert.Equal("smith123|||W||", string.Join("|", Fields.Select(form.Value)));
         Assert.True(form.Checked(form.Option("Translators")));
         var list = form.Set("tbPanelno", "1009").Set("tbrpm", "R5").Set("dddlimsregion", "Süd").Set("ddlugk", "C").Set("tbEmail", "mary@example.org")
             .Check(form.Option("Translators"), false).Check(form.Option("Editors"), true).Click("btnSaveChanges");
         Assert.Contains("<td>1009</td><td>West</td><td>Süd</td><td>C</td><td>R5</td><td>Registered Users,Editors,</td>", list.Row("msmith"));
-        form = Edit("msmith");
+        form = View().Edit("msmith");
         Assert.Equal("smith123|1009|R5|W|Süd|C", string.Join("|", Fields.Select(form.Value)));
         Assert.Equal("mary@example.org", form.Value("tbEmail"));
     }
@@ -91,7 +79,7 @@ public class UserManager003Tests
     [Fact] // a user without profile values still opens for editing
     public void UserWithoutProfileValuesOpens()
     {
-        var form = Edit("pbrown");
+        var form = View().Edit("pbrown");
         Assert.Equal("", form.Error);
         Assert.Equal("pbrown@example.org", form.Value("tbEmail"));
         Assert.True(form.Checked(form.Option("Registered Users")));
@@ -100,8 +88,8 @@ public class UserManager003Tests
     [Fact] // U6
     public void ResetPasswordGivesANewOne()
     {
-        Edit("kclark").Click("btnResetPassword");
-        string password = Edit("kclark").Value("tbPassword");
+        View().Edit("kclark").Click("btnResetPassword");
+        string password = View().Edit("kclark").Value("tbPassword");
         Assert.Matches("^[0-9]{8}$", password);
         Assert.Equal(password, Site.Sql(Site003, "SELECT password FROM users WHERE username = 'kclark'"));
     }
@@ -109,7 +97,7 @@ public class UserManager003Tests
     [Fact] // U7
     public void DeleteUserWithItsImageButton()
     {
-        var page = Search(View(), "lwright");
+        var page = View().Find("lwright");
         page = page.ClickImage(page.InRow("lwright", "btnDelete"));
         Assert.Null(page.Row("lwright"));
         Assert.Equal("0", Site.Sql(Site003, "SELECT count(*) FROM users WHERE username = 'lwright'"));

@@ -16,4 +16,6 @@ for site in "001_BriviZo 8001" "003_BriviZoDNNModulesUserManager 8003"; do
     sleep 1
   done
 done
-SITE001=http://127.0.0.1:8001/ SITE003=http://127.0.0.1:8003/ dotnet test --no-build tests/Tests.csproj
+log=$(mktemp)
+SITE001=http://127.0.0.1:8001/ SITE003=http://127.0.0.1:8003/ dotnet test --no-build tests/Tests.csproj | tee "$log"
+sed -nE 's/.*Failed: +([0-9]+), Passed: +([0-9]+).*/\2 passed, \1 failed/p' "$log"

@@ -1,7 +1,8 @@
 // Stand-in for the part of DotNetNuke 4 that puts a module on a page: Default.aspx?mid=N shows
 // module instance N's view control, &ctl=Settings its settings control with Update and Cancel.
 // The controls of each instance are named in the site's web.config (appSettings "ModuleN":
-// view control;settings control).
+// view control;settings control). Also the grid that the sites put in place of asp:DataGrid, so
+// that FindControl stops at a grid item under Mono as it does under ASP.NET.
 namespace DotNetNuke.Framework
 {
     using System;
