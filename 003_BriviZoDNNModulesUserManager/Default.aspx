@@ -2,7 +2,7 @@
 <%-- Stand-in for DotNetNuke 4's page: the module's control, and its actions. --%>
 <!DOCTYPE html>
 <html>
-<head runat="server"><title>Module</title></head>
+<head runat="server"><meta charset="utf-8" /><title>Module</title></head>
 <body>
 <form id="Form" runat="server">
 <asp:PlaceHolder ID="ContentPane" runat="server" />

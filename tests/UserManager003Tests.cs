@@ -64,6 +64,7 @@ public class UserManager003Tests
     public void EditUserProfileRolesAndPassword()
     {
         var form = View().Edit("msmith");
+        Assert.Contains("<meta charset=\"utf-8\"/>", form.Html); // else a browser guesses and garbles "Süd"
         Assert.Equal("smith123|||W||", string.Join("|", Fields.Select(form.Value)));
         Assert.True(form.Checked(form.Option("Translators")));
         var list = form.Set("tbPanelno", "1009").Set("tbrpm", "R5").Set("dddlimsregion", "Süd").Set("ddlugk", "C").Set("tbEmail", "mary@example.org")
