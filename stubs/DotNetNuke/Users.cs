@@ -187,7 +187,11 @@ namespace DotNetNuke.Entities.Users
 
         public static string GeneratePassword()
         {
-            return System.Web.Security.Membership.GeneratePassword(7, 0);
+            // The views show the password in a text box and post it back: none with '<' or '&', which request validation refuses.
+            string password;
+            do password = System.Web.Security.Membership.GeneratePassword(7, 0);
+            while (password.IndexOfAny(new[] { '<', '&' }) >= 0);
+            return password;
         }
 
         private static UserInfo FindUser(string sql, params object[] values)
