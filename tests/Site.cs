@@ -54,10 +54,11 @@ public class Site
     Site Load(Func<string, System.Threading.Tasks.Task<HttpResponseMessage>> send)
     {
         var response = send(Url).Result;
-        Html = WebUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
+        string raw = response.Content.ReadAsStringAsync().Result; // its input tags, whose values may hold '>' (quoted) or '&quot;'
+        Html = WebUtility.HtmlDecode(raw);
         Assert.True(response.IsSuccessStatusCode, Html);
         fields = new Dictionary<string, string>();
-        foreach (Match input in Regex.Matches(Html, @"<input\b[^>]*>"))
+        foreach (Match input in Regex.Matches(raw, @"<input\b(?:[^>""]|""[^""]*"")*>"))
         {
             var a = Attributes(input.Value);
             if (!a.ContainsKey("name") || a.ContainsKey("disabled")) continue;
@@ -76,7 +77,7 @@ public class Site
 
     static Dictionary<string, string> Attributes(string tag) =>
         Regex.Matches(tag, @"([\w:-]+)=""([^""]*)""").GroupBy(m => m.Groups[1].Value.ToLowerInvariant())
-            .ToDictionary(g => g.Key, g => g.First().Groups[2].Value);
+            .ToDictionary(g => g.Key, g => WebUtility.HtmlDecode(g.First().Groups[2].Value));
 
     static string Name(string id) => id.StartsWith("module$") || id == "cmdUpdate" ? id : "module$" + id;
 
