@@ -56,6 +56,13 @@ public class BriviZoTests
         Assert.Contains("Editors,Translators,", row);
         Assert.Contains("checked", row);
         Assert.NotEqual("", Site.Sql(Site001, "SELECT password FROM users WHERE username = 'bnew'"));
+        // issue 13: a typed password is the one stored; an existing login is refused and its roles stay
+        View().PostBack("btnAddUser").Set("tbLogin", "btyped").Set("tbPassword", "typed123").Click("btnSaveChanges");
+        Assert.Equal("typed123", Site.Sql(Site001, "SELECT password FROM users WHERE username = 'btyped'"));
+        form = View().PostBack("btnAddUser");
+        var duplicate = form.Set("tbLogin", "msmith").Check(form.Option("Editors"), true).Click("btnSaveChanges");
+        Assert.Contains("Add user error:DuplicateUserName", duplicate.Html);
+        Assert.Contains("Registered Users,Translators,", View().Find("msmith").Row("msmith"));
     }
 
     [Fact] // B6

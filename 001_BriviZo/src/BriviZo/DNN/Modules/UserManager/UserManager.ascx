@@ -60,7 +60,7 @@
         <td><asp:TextBox ID="tbEmail" runat="server" />
           <asp:RegularExpressionValidator ID="vldEmail" runat="server" ControlToValidate="tbEmail" ErrorMessage="Invalid e-mail" ValidationExpression="\w+([-+.']\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*" /></td></tr>
       <tr><td><asp:Label ID="lblPassword" runat="server" Text="Password" /></td>
-        <td><asp:TextBox ID="tbPassword" runat="server" ReadOnly="true" /></td></tr>
+        <td><asp:TextBox ID="tbPassword" runat="server" /></td></tr>
       <tr><td>Panel no</td><td><asp:TextBox ID="tbPanelno" runat="server" /></td></tr>
       <tr><td>RPM code</td><td><asp:TextBox ID="tbrpm" runat="server" /></td></tr>
       <tr><td></td><td><asp:CheckBox ID="Checkbox1" runat="server" Text="Activated" /></td></tr>

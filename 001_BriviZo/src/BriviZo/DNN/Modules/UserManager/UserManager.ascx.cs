@@ -13,6 +13,7 @@ using DotNetNuke.Services.Search;
 using DotNetNuke.Framework.Providers;
 using DotNetNuke.Data;
 using DotNetNuke.Common.Utilities;
+using Microsoft.ScalableHosting.Security;
 
 namespace BriviZo.DNN.Modules.UserManager {
 	public abstract class UserManager : PortalModuleBase, IPortable, ISearchable
@@ -763,14 +764,19 @@ private DataTable GetLettersTable()
                objUser.Membership.Approved = Checkbox1.Checked;
 
                
-               objUser.Membership.Password = UserController.GeneratePassword();
+               objUser.Membership.Password = tbPassword.Text != "" ? tbPassword.Text : UserController.GeneratePassword();
                objUser.Membership.Username = tbLogin.Text;
                objUser.PortalID = intCurrentPortalID;
 
 
 			   if (invUserID.Text == "0") 
                {
-                   UserController.CreateUser(ref objUser);
+                   MembershipCreateStatus objStatus = UserController.CreateUser(ref objUser);
+                   if (objStatus != MembershipCreateStatus.Success)
+                   {
+                       lblError.Text = "Add user error:" + objStatus.ToString();
+                       return;
+                   }
                    
                   UserInfo objUserAS = objUsers.GetUserByUsername(intCurrentPortalID, objUser.Username);
                   int _userId = objUserAS.UserID;
@@ -779,6 +785,7 @@ tbLogin.Text=tbLogin.Text.Trim();
             }
                  else
                    {
+                    objUser.UserID = Convert.ToInt32(invUserID.Text);
                     objUsers.UpdateUser(objUser); 
                    }
 
