@@ -498,7 +498,7 @@ namespace BriviZo.DNN.Modules.UserManager
           UserInfo objU = UserController.GetUserByName(PortalId,this.tbLogin.Text);
           objU.Membership.Password = RandomNumberGenerator(10000000, 99999999).ToString();
           UserController.UpdateUser(PortalId,objU);
-          DrawUsers();
+          DrawEditPages();
       }catch(Exception ex){
           lblError.Text=ex.Message + "<br>" + ex.StackTrace.ToString();
       }
@@ -717,6 +717,7 @@ namespace BriviZo.DNN.Modules.UserManager
         else
         {
           //Update User
+          aclU.UserID = Convert.ToInt32(invUserID.Text);
           UserController.UpdateUser(PortalId, aclU);
 
           updateRoles(aclU.Username);
