@@ -50,7 +50,7 @@ public class BriviZoTests
         var refused = form.Set("tbLogin", "").Click("btnSaveChanges");
         Assert.True(refused.Refused("vldLogin"));
         Assert.Equal("0", Site.Sql(Site001, "SELECT count(*) FROM users WHERE username = ''"));
-        var list = refused.Set("tbLogin", "bnew").Set("tbEmail", "bnew@example.org").Check("Checkbox1", true)
+        var list = refused.Set("tbLogin", "bnew").Set("tbEmail", "bnew@example.org").Check("cbActivated", true)
             .Check(form.Option("Editors"), true).Check(form.Option("Translators"), true).Click("btnSaveChanges");
         var row = list.Find("bnew").Row("bnew");
         Assert.Contains("Editors,Translators,", row);
@@ -72,7 +72,7 @@ public class BriviZoTests
         Assert.Equal("etaylor@example.org", form.Value("tbEmail"));
         Assert.Equal("taylor123", form.Value("tbPassword"));
         Assert.True(form.Checked(form.Option("Registered Users")));
-        var list = form.Set("tbEmail", "emma@example.org").Check("Checkbox1", false)
+        var list = form.Set("tbEmail", "emma@example.org").Check("cbActivated", false)
             .Check(form.Option("Registered Users"), false).Check(form.Option("Editors"), true).Click("btnSaveChanges");
         var row = list.Find("etaylor").Row("etaylor");
         Assert.Contains("<td>Editors,</td>", row);

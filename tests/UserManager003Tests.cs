@@ -45,7 +45,7 @@ public class UserManager003Tests
         Assert.NotEqual(login, form.Value("tbLogin"));
         login = form.Value("tbLogin");
         var list = form.Set("tbEmail", "new@example.org").Set("tbPanelno", "2002").Set("tbrpm", "R9").Set("ddlostwest", "W")
-            .Set("dddlimsregion", "Mitte").Set("ddlugk", "B").Check("Checkbox1", true).Check(form.Option("Translators"), true)
+            .Set("ddlimsregion", "Mitte").Set("ddlugk", "B").Check("cbActivated", true).Check(form.Option("Translators"), true)
             .Click("btnSaveChanges");
         Assert.Equal("", list.Error);
         Assert.Contains($"<td>{login}</td><td>2002</td><td>West</td><td>Mitte</td><td>B</td><td>R9</td><td>Translators,</td>", list.Find(login).Row(login));
@@ -67,7 +67,7 @@ public class UserManager003Tests
         Assert.Contains("<meta charset=\"utf-8\"/>", form.Html); // else a browser guesses and garbles "Süd"
         Assert.Equal("smith123|||W||", string.Join("|", Fields.Select(form.Value)));
         Assert.True(form.Checked(form.Option("Translators")));
-        var list = form.Set("tbPanelno", "1009").Set("tbrpm", "R5").Set("dddlimsregion", "Süd").Set("ddlugk", "C").Set("tbEmail", "mary@example.org")
+        var list = form.Set("tbPanelno", "1009").Set("tbrpm", "R5").Set("ddlimsregion", "Süd").Set("ddlugk", "C").Set("tbEmail", "mary@example.org")
             .Check(form.Option("Translators"), false).Check(form.Option("Editors"), true).Click("btnSaveChanges");
         Assert.Contains("<td>1009</td><td>West</td><td>Süd</td><td>C</td><td>R5</td><td>Registered Users,Editors,</td>", list.Row("msmith"));
         form = View().Edit("msmith");
@@ -75,7 +75,7 @@ public class UserManager003Tests
         Assert.Equal("mary@example.org", form.Value("tbEmail"));
     }
 
-    static readonly string[] Fields = { "tbPassword", "tbPanelno", "tbrpm", "ddlostwest", "dddlimsregion", "ddlugk" };
+    static readonly string[] Fields = { "tbPassword", "tbPanelno", "tbrpm", "ddlostwest", "ddlimsregion", "ddlugk" };
 
     [Fact] // a user without profile values still opens for editing
     public void UserWithoutProfileValuesOpens()

@@ -70,11 +70,11 @@
       <tr><td>RPM code</td><td><asp:TextBox ID="tbrpm" runat="server" /></td></tr>
       <tr><td>Ost/West</td><td><asp:DropDownList ID="ddlostwest" runat="server">
         <asp:ListItem Value="" /><asp:ListItem Value="O" Text="Ost" /><asp:ListItem Value="W" Text="West" /></asp:DropDownList></td></tr>
-      <tr><td>IMS region</td><td><asp:DropDownList ID="dddlimsregion" runat="server">
+      <tr><td>IMS region</td><td><asp:DropDownList ID="ddlimsregion" runat="server">
         <asp:ListItem Value="" /><asp:ListItem Value="Nord" /><asp:ListItem Value="Mitte" /><asp:ListItem Value="Süd" /></asp:DropDownList></td></tr>
       <tr><td>UGK</td><td><asp:DropDownList ID="ddlugk" runat="server">
         <asp:ListItem Value="" /><asp:ListItem Value="A" /><asp:ListItem Value="B" /><asp:ListItem Value="C" /></asp:DropDownList></td></tr>
-      <tr><td></td><td><asp:CheckBox ID="Checkbox1" runat="server" Text="Activated" /></td></tr>
+      <tr><td></td><td><asp:CheckBox ID="cbActivated" runat="server" Text="Activated" /></td></tr>
       <tr><td><asp:Label ID="lblRoles" runat="server" /></td><td><asp:CheckBoxList ID="cblRoles" runat="server" /></td></tr>
     </table>
     <asp:Button ID="btnSaveChanges" runat="server" />

@@ -56,7 +56,7 @@ namespace BriviZo.DNN.Modules.UserManager
        protected System.Web.UI.WebControls.TextBox tbPanelno;
         protected System.Web.UI.WebControls.TextBox tbrpm;
         protected System.Web.UI.WebControls.DropDownList ddlostwest ;
-        protected System.Web.UI.WebControls.DropDownList dddlimsregion ;
+        protected System.Web.UI.WebControls.DropDownList ddlimsregion ;
         protected System.Web.UI.WebControls.DropDownList ddlugk;
         protected System.Web.UI.WebControls.TextBox tbEmail;
         protected System.Web.UI.WebControls.TextBox tbLogin;
@@ -78,7 +78,6 @@ namespace BriviZo.DNN.Modules.UserManager
         protected System.Web.UI.WebControls.Button btnGenUsername;
         protected System.Web.UI.WebControls.Label lblRoles;
         protected System.Web.UI.WebControls.CheckBox cbActivated;
-        protected System.Web.UI.WebControls.CheckBox Checkbox1;
         protected System.Web.UI.WebControls.Image im;
         protected System.Web.UI.WebControls.Image imAddUser;
         protected System.Web.UI.WebControls.Button Button1;
@@ -547,7 +546,7 @@ namespace BriviZo.DNN.Modules.UserManager
           btnResetPassword.Visible=false;
             btnGenUsername.Visible = true;
             lblPassword.Visible = true;
-            Checkbox1.Checked = false;
+            cbActivated.Checked = false;
             tbLogin.Enabled=true;
           btnSaveChanges.Text="Benutzer erstellen";
           btnGenUsername.Text="Neuen Namen generieren";
@@ -585,7 +584,7 @@ namespace BriviZo.DNN.Modules.UserManager
         tbLogin.Text=aclU.Username;
         tbPassword.Visible=true;
         tbPassword.Text =UserController.GetPassword(ref aclU,"");
-        Checkbox1.Checked=aclU.Membership.Approved;
+        cbActivated.Checked=aclU.Membership.Approved;
 
         //Read User Properties
         
@@ -596,7 +595,7 @@ namespace BriviZo.DNN.Modules.UserManager
         tbPanelno.Text=aclU2.Profile.ProfileProperties.GetByName("PanelNo").PropertyValue;
         tbrpm.Text=aclU2.Profile.ProfileProperties.GetByName("RPMCode").PropertyValue;
         ddlostwest.SelectedValue=aclU2.Profile.ProfileProperties.GetByName("OstWest").PropertyValue;
-        dddlimsregion.SelectedValue=aclU2.Profile.ProfileProperties.GetByName("IMSRegion").PropertyValue;
+        ddlimsregion.SelectedValue=aclU2.Profile.ProfileProperties.GetByName("IMSRegion").PropertyValue;
         ddlugk.SelectedValue=aclU2.Profile.ProfileProperties.GetByName("UGK").PropertyValue;
         
         RoleController objRoleController = new RoleController();
@@ -673,7 +672,7 @@ namespace BriviZo.DNN.Modules.UserManager
         UserInfo aclU=new UserInfo();
         aclU.Username=tbLogin.Text;
         aclU.Membership.Email=tbEmail.Text;
-        aclU.Membership.Approved=Checkbox1.Checked;
+        aclU.Membership.Approved=cbActivated.Checked;
         aclU.Membership.Password=tbPassword.Text;
         aclU.Membership.Username=tbLogin.Text;
         aclU.PortalID=intCurrentPortalID;
@@ -681,7 +680,7 @@ namespace BriviZo.DNN.Modules.UserManager
         aclU.Profile.ProfileProperties.GetByName("PanelNo").PropertyValue=tbPanelno.Text;
         aclU.Profile.ProfileProperties.GetByName("RPMCode").PropertyValue=tbrpm.Text;
         aclU.Profile.ProfileProperties.GetByName("OstWest").PropertyValue = ddlostwest.SelectedValue;
-        aclU.Profile.ProfileProperties.GetByName("IMSRegion").PropertyValue = dddlimsregion.SelectedValue;
+        aclU.Profile.ProfileProperties.GetByName("IMSRegion").PropertyValue = ddlimsregion.SelectedValue;
         aclU.Profile.ProfileProperties.GetByName("UGK").PropertyValue = ddlugk.SelectedValue;
         
         

@@ -63,7 +63,7 @@
         <td><asp:TextBox ID="tbPassword" runat="server" /></td></tr>
       <tr><td>Panel no</td><td><asp:TextBox ID="tbPanelno" runat="server" /></td></tr>
       <tr><td>RPM code</td><td><asp:TextBox ID="tbrpm" runat="server" /></td></tr>
-      <tr><td></td><td><asp:CheckBox ID="Checkbox1" runat="server" Text="Activated" /></td></tr>
+      <tr><td></td><td><asp:CheckBox ID="cbActivated" runat="server" Text="Activated" /></td></tr>
       <tr><td>Roles</td><td><asp:CheckBoxList ID="cblRoles" runat="server" /></td></tr>
     </table>
     <asp:Button ID="btnSaveChanges" runat="server" Text="Save" />

@@ -60,7 +60,7 @@ namespace BriviZo.DNN.Modules.UserManager {
 	protected System.Web.UI.WebControls.TextBox tbPanelno;
 	protected System.Web.UI.WebControls.TextBox tbrpm;
 	protected System.Web.UI.WebControls.DropDownList ddlostwest;
-	protected System.Web.UI.WebControls.DropDownList dddlimsregion;
+	protected System.Web.UI.WebControls.DropDownList ddlimsregion;
 	protected System.Web.UI.WebControls.DropDownList ddlugk;
 	protected System.Web.UI.WebControls.TextBox tbEmail;
 	protected System.Web.UI.WebControls.TextBox tbLogin;
@@ -80,7 +80,6 @@ namespace BriviZo.DNN.Modules.UserManager {
 	protected System.Web.UI.WebControls.Button btnSaveChanges;
 	protected System.Web.UI.WebControls.Button resetPassword;
 	protected System.Web.UI.WebControls.CheckBox cbActivated;
-	protected System.Web.UI.WebControls.CheckBox Checkbox1;
 	
 	#endregion
 
@@ -626,7 +625,7 @@ private DataTable GetLettersTable()
 
                     lblPassword.Visible = true;
 
-                    Checkbox1.Checked = false;
+                    cbActivated.Checked = false;
 
                     tbLogin.Enabled = true;
                     
@@ -671,7 +670,7 @@ private DataTable GetLettersTable()
           tbEmail.Text = objUser.Membership.Email;
           tbLogin.Text = objUser.Username;
           tbPassword.Visible = true; tbPassword.Text = objUser.Membership.Password;
-          Checkbox1.Checked = objUser.Membership.Approved;
+          cbActivated.Checked = objUser.Membership.Approved;
 
         
                 DotNetNuke.Security.Roles.RoleController objRole = new DotNetNuke.Security.Roles.RoleController();
@@ -761,7 +760,7 @@ private DataTable GetLettersTable()
 
                //Все кроме пароля
                objUser.Membership.Email = tbEmail.Text;
-               objUser.Membership.Approved = Checkbox1.Checked;
+               objUser.Membership.Approved = cbActivated.Checked;
 
                
                objUser.Membership.Password = tbPassword.Text != "" ? tbPassword.Text : UserController.GeneratePassword();
