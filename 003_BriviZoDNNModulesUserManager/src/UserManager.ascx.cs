@@ -208,32 +208,32 @@ namespace BriviZo.DNN.Modules.UserManager
     private DataTable ExecSQL(string strQuery)
     {
       try{
-        IDataReader drUsers=DataProvider.Instance().ExecuteSQL(strQuery);
+        IDataReader objReader=DataProvider.Instance().ExecuteSQL(strQuery);
         //return null if the reader is not usable
         try{
          
-         if (drUsers.IsClosed){}
+         if (objReader.IsClosed){}
         }
         catch{return null;}
         
         //create VS like datatable object from IDataReader
         DataTable dt=new DataTable();
-        ArrayList ar=new ArrayList();
-        for(int i=0;i<drUsers.FieldCount;i++){
-            string strFieldName=drUsers.GetName(i);
-            ar.Add(strFieldName);
+        ArrayList fieldNames=new ArrayList();
+        for(int i=0;i<objReader.FieldCount;i++){
+            string strFieldName=objReader.GetName(i);
+            fieldNames.Add(strFieldName);
             dt.Columns.Add(strFieldName); 
         }
-        while(drUsers.Read()){
+        while(objReader.Read()){
             DataRow dr=dt.NewRow();
             int j=0;
-            foreach(string strFieldName in ar){
-                dr[strFieldName]=drUsers.GetValue(j);
+            foreach(string strFieldName in fieldNames){
+                dr[strFieldName]=objReader.GetValue(j);
                 j++;
             }
             dt.Rows.Add(dr);
         }
-        drUsers.Close();
+        objReader.Close();
         
         return dt;
       }catch(Exception ex){
@@ -405,10 +405,10 @@ namespace BriviZo.DNN.Modules.UserManager
 
           string strRolesID="";
           string strRolesName="";
-          DataTable drRoles=ExecSQL(strQueryRoles+dr["userid"].ToString());
-          foreach(DataRow drU in drRoles.Rows){
-            strRolesID+=drU["roleid"] + "~";
-            strRolesName+=drU["rolename"] + "~";
+          DataTable dtRoles=ExecSQL(strQueryRoles+dr["userid"].ToString());
+          foreach(DataRow drRole in dtRoles.Rows){
+            strRolesID+=drRole["roleid"] + "~";
+            strRolesName+=drRole["rolename"] + "~";
           }
           dr["rolesid"]=strRolesID.Replace("~",",");
           dr["rolesname"]=strRolesName.Replace("~",",");
@@ -480,8 +480,8 @@ namespace BriviZo.DNN.Modules.UserManager
     }
     private void DeleteUser(string strUserID)
     {
-      UserController aclController = new UserController();
-      aclController.DeleteUser(this.PortalId, int.Parse(strUserID));
+      UserController objUserController = new UserController();
+      objUserController.DeleteUser(this.PortalId, int.Parse(strUserID));
     }
     private void btnAddUser_Click(object sender, System.EventArgs e)
     {
@@ -567,36 +567,36 @@ namespace BriviZo.DNN.Modules.UserManager
     private void DrawUserInfo(Int32 intUserID)
     {
       try{ 
-        UserController aclController = new UserController();
+        UserController objUserController = new UserController();
         //Read User Properties
-        UserInfo aclU = new UserInfo();
-        aclU = aclController.GetUser(PortalId, intUserID);
+        UserInfo objUser = new UserInfo();
+        objUser = objUserController.GetUser(PortalId, intUserID);
         
-        //No acl found
-        if (aclU == null)
+        //No user found
+        if (objUser == null)
         {
           lblError.Text="User search error";
           DrawUsers();
           DrawLetters();
           return;
         }
-        tbEmail.Text=aclU.Membership.Email;
-        tbLogin.Text=aclU.Username;
+        tbEmail.Text=objUser.Membership.Email;
+        tbLogin.Text=objUser.Username;
         tbPassword.Visible=true;
-        tbPassword.Text =UserController.GetPassword(ref aclU,"");
-        cbActivated.Checked=aclU.Membership.Approved;
+        tbPassword.Text =UserController.GetPassword(ref objUser,"");
+        cbActivated.Checked=objUser.Membership.Approved;
 
         //Read User Properties
         
         UserController uc = new UserController();
-        UserInfo aclU2 = new UserInfo();
-        aclU2 = uc.GetUser(PortalId,intUserID);
+        UserInfo objUser2 = new UserInfo();
+        objUser2 = uc.GetUser(PortalId,intUserID);
 
-        tbPanelno.Text=aclU2.Profile.ProfileProperties.GetByName("PanelNo").PropertyValue;
-        tbrpm.Text=aclU2.Profile.ProfileProperties.GetByName("RPMCode").PropertyValue;
-        ddlostwest.SelectedValue=aclU2.Profile.ProfileProperties.GetByName("OstWest").PropertyValue;
-        ddlimsregion.SelectedValue=aclU2.Profile.ProfileProperties.GetByName("IMSRegion").PropertyValue;
-        ddlugk.SelectedValue=aclU2.Profile.ProfileProperties.GetByName("UGK").PropertyValue;
+        tbPanelno.Text=objUser2.Profile.ProfileProperties.GetByName("PanelNo").PropertyValue;
+        tbrpm.Text=objUser2.Profile.ProfileProperties.GetByName("RPMCode").PropertyValue;
+        ddlostwest.SelectedValue=objUser2.Profile.ProfileProperties.GetByName("OstWest").PropertyValue;
+        ddlimsregion.SelectedValue=objUser2.Profile.ProfileProperties.GetByName("IMSRegion").PropertyValue;
+        ddlugk.SelectedValue=objUser2.Profile.ProfileProperties.GetByName("UGK").PropertyValue;
         
         RoleController objRoleController = new RoleController();
         foreach (string strUserRole in objRoleController.GetRolesByUser(intUserID,PortalId))
@@ -669,19 +669,19 @@ namespace BriviZo.DNN.Modules.UserManager
      if (!this.Page.IsValid) return;
       try{
         //Save User modifications
-        UserInfo aclU=new UserInfo();
-        aclU.Username=tbLogin.Text;
-        aclU.Membership.Email=tbEmail.Text;
-        aclU.Membership.Approved=cbActivated.Checked;
-        aclU.Membership.Password=tbPassword.Text;
-        aclU.Membership.Username=tbLogin.Text;
-        aclU.PortalID=intCurrentPortalID;
+        UserInfo objUser=new UserInfo();
+        objUser.Username=tbLogin.Text;
+        objUser.Membership.Email=tbEmail.Text;
+        objUser.Membership.Approved=cbActivated.Checked;
+        objUser.Membership.Password=tbPassword.Text;
+        objUser.Membership.Username=tbLogin.Text;
+        objUser.PortalID=intCurrentPortalID;
 
-        aclU.Profile.ProfileProperties.GetByName("PanelNo").PropertyValue=tbPanelno.Text;
-        aclU.Profile.ProfileProperties.GetByName("RPMCode").PropertyValue=tbrpm.Text;
-        aclU.Profile.ProfileProperties.GetByName("OstWest").PropertyValue = ddlostwest.SelectedValue;
-        aclU.Profile.ProfileProperties.GetByName("IMSRegion").PropertyValue = ddlimsregion.SelectedValue;
-        aclU.Profile.ProfileProperties.GetByName("UGK").PropertyValue = ddlugk.SelectedValue;
+        objUser.Profile.ProfileProperties.GetByName("PanelNo").PropertyValue=tbPanelno.Text;
+        objUser.Profile.ProfileProperties.GetByName("RPMCode").PropertyValue=tbrpm.Text;
+        objUser.Profile.ProfileProperties.GetByName("OstWest").PropertyValue = ddlostwest.SelectedValue;
+        objUser.Profile.ProfileProperties.GetByName("IMSRegion").PropertyValue = ddlimsregion.SelectedValue;
+        objUser.Profile.ProfileProperties.GetByName("UGK").PropertyValue = ddlugk.SelectedValue;
         
         
         //new User
@@ -696,8 +696,8 @@ namespace BriviZo.DNN.Modules.UserManager
                 }
                 else
                 {
-                    UserController.CreateUser(ref aclU);
-                    Int32 iTempUserId = UserController.GetUserByName(PortalId, aclU.Username).UserID;
+                    UserController.CreateUser(ref objUser);
+                    Int32 iTempUserId = UserController.GetUserByName(PortalId, objUser.Username).UserID;
                   updateRoles(tbLogin.Text);
                   lblError.Text="";
                   DrawUsers();
@@ -705,8 +705,8 @@ namespace BriviZo.DNN.Modules.UserManager
             }
             catch(Exception ex){
               //If the user lookup fails, the user does not exist yet
-              UserController.CreateUser(ref aclU);
-              Int32 iTempUserId = UserController.GetUserByName(PortalId, aclU.Username).UserID;
+              UserController.CreateUser(ref objUser);
+              Int32 iTempUserId = UserController.GetUserByName(PortalId, objUser.Username).UserID;
 
               updateRoles(tbLogin.Text);
               lblError.Text="";
@@ -716,10 +716,10 @@ namespace BriviZo.DNN.Modules.UserManager
         else
         {
           //Update User
-          aclU.UserID = Convert.ToInt32(invUserID.Text);
-          UserController.UpdateUser(PortalId, aclU);
+          objUser.UserID = Convert.ToInt32(invUserID.Text);
+          UserController.UpdateUser(PortalId, objUser);
 
-          updateRoles(aclU.Username);
+          updateRoles(objUser.Username);
           lblError.Text="";
           DrawUsers();
         }

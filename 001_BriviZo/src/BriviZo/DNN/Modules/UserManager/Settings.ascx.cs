@@ -30,7 +30,7 @@ namespace BriviZo.DNN.Modules.UserManager
 		#region Controls
 
 		protected System.Web.UI.WebControls.Panel pnlRolesToAssign;
-		protected System.Web.UI.WebControls.Label lblAvaibleRoles;
+		protected System.Web.UI.WebControls.Label lblAvailableRoles;
 		protected System.Web.UI.WebControls.CheckBox cbAllRolesEnabled;
 		protected System.Web.UI.WebControls.CheckBox cbAllUsersEnabled;
 		protected System.Web.UI.WebControls.DataGrid grdMainGrid;
@@ -219,8 +219,8 @@ namespace BriviZo.DNN.Modules.UserManager
 			ModuleController objModule = new ModuleController();
 			// The "-1," prefix gives the first role id a leading comma for the ",id," search in
 			// FillRoles. With nothing checked the saved value is just "-1,".
-			string l_RolesEnabled = "-1,";
-			string l_UsersEnabled = "-1,";
+			string strRolesEnabled = "-1,";
+			string strUsersEnabled = "-1,";
 			CheckBox cbRoleEnabled;
 			CheckBox cbUserEnabled;
 			
@@ -234,19 +234,19 @@ namespace BriviZo.DNN.Modules.UserManager
 				if (cbRoleEnabled != null)
 				{
 					if (cbRoleEnabled.Checked)
-						l_RolesEnabled = l_RolesEnabled + item.Cells[0].Text + ",";
+						strRolesEnabled = strRolesEnabled + item.Cells[0].Text + ",";
 				}
 
 				if (cbUserEnabled != null)
 				{
 					if (cbUserEnabled.Checked)
-						l_UsersEnabled = l_UsersEnabled + item.Cells[0].Text + ",";
+						strUsersEnabled = strUsersEnabled + item.Cells[0].Text + ",";
 				}
 			}
 
 			// Update rolesettings.
-			objModule.UpdateTabModuleSetting(TabModuleId, "rolesenabled", l_RolesEnabled);
-			objModule.UpdateTabModuleSetting(TabModuleId, "usersenabled", l_UsersEnabled);
+			objModule.UpdateTabModuleSetting(TabModuleId, "rolesenabled", strRolesEnabled);
+			objModule.UpdateTabModuleSetting(TabModuleId, "usersenabled", strUsersEnabled);
 
 			// and save the general settings.
 			objModule.UpdateTabModuleSetting(TabModuleId, "allrolesenabled", cbAllRolesEnabled.Checked.ToString());

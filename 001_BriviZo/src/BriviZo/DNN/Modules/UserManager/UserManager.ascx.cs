@@ -137,8 +137,8 @@ cblRoles.DataSource =  (new DotNetNuke.Security.Roles.RoleController().GetPortal
 
     private void RefreshTablesNames()
     {
-            ProviderConfiguration _providerConfiguration = ProviderConfiguration.GetProviderConfiguration("data");
-            Provider objProvider =((Provider)(_providerConfiguration.Providers[_providerConfiguration.DefaultProvider]));
+            ProviderConfiguration providerConfiguration = ProviderConfiguration.GetProviderConfiguration("data");
+            Provider objProvider =((Provider)(providerConfiguration.Providers[providerConfiguration.DefaultProvider]));
             string strObjectQualifier = objProvider.Attributes["objectQualifier"];
             if (strObjectQualifier.Trim() != "")
             {
@@ -199,10 +199,10 @@ private DataTable ExecSQL(string strQuery)
     {
         IDataReader objDataReader  = DataProvider.Instance().ExecuteSQL(strQuery);
 
-        bool isOpen;
+        bool isClosed;
         try
         {
-           isOpen = objDataReader.IsClosed; 
+           isClosed = objDataReader.IsClosed; 
         }
         catch 
         {
@@ -343,8 +343,8 @@ private DataTable GetLettersTable()
 
 
 
-                  ModuleController m = new ModuleController();
-                   Hashtable hstConfig = m.GetTabModuleSettings(ModuleConfiguration.TabModuleID);        
+                  ModuleController objModules = new ModuleController();
+                   Hashtable hstConfig = objModules.GetTabModuleSettings(ModuleConfiguration.TabModuleID);        
                    //Возможности
                    string bolAddUsers = (string)hstConfig["allowaddusers"];
                    string bolEditUsers = (string)hstConfig["alloweditusers"];
@@ -420,8 +420,8 @@ private DataTable GetLettersTable()
                 strQuery += " and (u." + ddlSearchField.SelectedValue + " LIKE '%" + tbSearch.Text.Replace("'", "''") +"%')";
             }
 
-                  ModuleController m = new ModuleController();
-                   Hashtable hstConfig = m.GetTabModuleSettings(ModuleConfiguration.TabModuleID);        
+                  ModuleController objModules = new ModuleController();
+                   Hashtable hstConfig = objModules.GetTabModuleSettings(ModuleConfiguration.TabModuleID);        
                    //Показывать всех пользователей
                    string bolShowAllUsers = (string) hstConfig["allusersenabled"];
                    if (bolShowAllUsers == null) bolShowAllUsers = "true";
@@ -462,23 +462,23 @@ private DataTable GetLettersTable()
                       UserInfo objUser = objUserController.GetUser(PortalId, Convert.ToInt32(row["userid"].ToString()));
                       row["activated"] = objUser.Membership.Approved;
                       
-                      DataTable dt1;
+                      DataTable dtRoles;
 
-                      string strrols = "";
-                      string strrolsname = "";
+                      string strRolesID = "";
+                      string strRolesName = "";
 
-                      dt1 = ExecSQL(strQuery + row["userid"].ToString());
+                      dtRoles = ExecSQL(strQuery + row["userid"].ToString());
 
-                      foreach (DataRow row1 in dt1.Rows)
+                      foreach (DataRow rowRole in dtRoles.Rows)
                       {
 
-                      strrols += row1["roleid"] + "~";
-                      strrolsname += row1["rolename"] + "~";
+                      strRolesID += rowRole["roleid"] + "~";
+                      strRolesName += rowRole["rolename"] + "~";
                       }
 
-                        row["rolesid"] =strrols.Replace("~",",");
+                        row["rolesid"] =strRolesID.Replace("~",",");
               
-                        row["rolesname"] =  strrolsname.Replace("~",",");
+                        row["rolesname"] =  strRolesName.Replace("~",",");
                         row["panelno"] =  objUser.Profile.Street;
 
 
@@ -824,8 +824,8 @@ tbLogin.Text=tbLogin.Text.Trim();
 
      private void EditRoles()
     {
-         ModuleController m = new ModuleController();
-         Hashtable hstConfig = m.GetTabModuleSettings(ModuleConfiguration.TabModuleID);        
+         ModuleController objModules = new ModuleController();
+         Hashtable hstConfig = objModules.GetTabModuleSettings(ModuleConfiguration.TabModuleID);        
          string strQuery;
                 strQuery  = " SELECT";
                 strQuery += "	r.roleid roleid,";

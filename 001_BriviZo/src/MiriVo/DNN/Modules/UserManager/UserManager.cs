@@ -66,7 +66,7 @@ public abstract class UserManager : DotNetNuke.Entities.Modules.PortalModuleBase
     protected System.Web.UI.WebControls.Label lblTelephone;
     protected System.Web.UI.WebControls.Label lblStreet;
     protected System.Web.UI.WebControls.Label lblUnit;
-    protected System.Web.UI.WebControls.Label lblCoubtry;
+    protected System.Web.UI.WebControls.Label lblCountry;
     protected System.Web.UI.WebControls.Label lblRegion;
     protected System.Web.UI.WebControls.Label lblPostalCode;
     protected System.Web.UI.WebControls.Label lblTimeZone;
@@ -194,7 +194,7 @@ public abstract class UserManager : DotNetNuke.Entities.Modules.PortalModuleBase
 
             try
             {
-                bool disposed = objReader.IsClosed;
+                bool isClosed = objReader.IsClosed;
 
             }
             catch
@@ -441,7 +441,7 @@ public abstract class UserManager : DotNetNuke.Entities.Modules.PortalModuleBase
             //form rolesid rolesname
 
 
-            string gg="SELECT" +
+            string roles_query="SELECT" +
             "	ur.userid userid," +
             "  ur.roleid roleid," +
             "  (SELECT r.rolename FROM " + tblRoles + " r WHERE r.roleid=ur.roleid) rolename" +
@@ -458,8 +458,8 @@ public abstract class UserManager : DotNetNuke.Entities.Modules.PortalModuleBase
                 string rolesid = "";
                 string rolesname="";
 
-                DataTable r = ExecSQL(gg + dr["userid"].ToString());
-                foreach(DataRow dr_role in r.Rows)
+                DataTable dt_roles = ExecSQL(roles_query + dr["userid"].ToString());
+                foreach(DataRow dr_role in dt_roles.Rows)
                 {
                     rolesid = rolesid + dr_role["roleid"] + "~";
                     rolesname = rolesname + dr_role["rolename"] + "~";
@@ -992,16 +992,16 @@ public abstract class UserManager : DotNetNuke.Entities.Modules.PortalModuleBase
 
         foreach(DataGridItem Item in grdRoles.Items)
         {
-            bool intCheckedInDB = !(Item.Cells[2].Text=="0");
+            bool isCheckedInDB = !(Item.Cells[2].Text=="0");
             CheckBox chk = (CheckBox)Item.FindControl("cbChecked");
-            bool intChecked = false;
+            bool isChecked = false;
             if(chk != null)
-                intChecked = chk.Checked;
+                isChecked = chk.Checked;
 
-            if(intCheckedInDB != intChecked)
+            if(isCheckedInDB != isChecked)
             {
 
-                if(intChecked)
+                if(isChecked)
                     rc.AddUserRole(intCurrentPortalID, intUserID, Convert.ToInt32(Item.Cells[0].Text), DateTime.Today.AddDays(365));
                 else
                     rc.DeleteUserRole(intCurrentPortalID, intUserID, Convert.ToInt32(Item.Cells[0].Text));
