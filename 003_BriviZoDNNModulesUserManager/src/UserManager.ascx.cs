@@ -127,12 +127,10 @@ namespace BriviZo.DNN.Modules.UserManager
           ProviderConfiguration objProviders = ProviderConfiguration.GetProviderConfiguration("data");
 
           //Read the attributes for this provider
-          Provider objProvider;
-          objProvider = ((Provider)(objProviders.Providers[objProviders.DefaultProvider]));
+          Provider objProvider = ((Provider)(objProviders.Providers[objProviders.DefaultProvider]));
 
-          string strTableQualifier;
           //Get Provider Configuration Values
-          strTableQualifier = objProvider.Attributes["objectQualifier"];
+          string strTableQualifier = objProvider.Attributes["objectQualifier"];
           if (strTableQualifier.Trim() != "")
           {
               strTableQualifier = strTableQualifier + "_";
@@ -261,8 +259,7 @@ namespace BriviZo.DNN.Modules.UserManager
         " FROM "+tblUserPortals+" up "+" WHERE up.portalid="+intCurrentPortalID+")) "+ 
         " and (1=1) ";
       strQuery+= " ORDER BY letter ";
-      DataTable dt=ExecSQL(strQuery);
-      return dt;
+      return ExecSQL(strQuery);
     }
     private static string QuoteColumnName(string strColumn)
     {
@@ -464,8 +461,7 @@ namespace BriviZo.DNN.Modules.UserManager
 
     private void grdUsersList_ItemCommand(object source, System.Web.UI.WebControls.DataGridCommandEventArgs e)
     {
-      string strcomm= ((System.Web.UI.Control)e.CommandSource).ID;
-      switch( strcomm)
+      switch (((System.Web.UI.Control)e.CommandSource).ID)
       {
         case "btnEdit": //Edit
           invEditPageNumber.Text="0";
@@ -499,7 +495,7 @@ namespace BriviZo.DNN.Modules.UserManager
           UserController.UpdateUser(PortalId,objU);
           DrawEditPages();
       }catch(Exception ex){
-          lblError.Text=ex.Message + "<br>" + ex.StackTrace.ToString();
+          lblError.Text=ex.Message + "<br>" + ex.StackTrace;
       }
     }
     private void btnGenUsername_Click(object sender, System.EventArgs e)
@@ -569,8 +565,7 @@ namespace BriviZo.DNN.Modules.UserManager
       try{ 
         UserController objUserController = new UserController();
         //Read User Properties
-        UserInfo objUser = new UserInfo();
-        objUser = objUserController.GetUser(PortalId, intUserID);
+        UserInfo objUser = objUserController.GetUser(PortalId, intUserID);
         
         //No user found
         if (objUser == null)
@@ -589,8 +584,7 @@ namespace BriviZo.DNN.Modules.UserManager
         //Read User Properties
         
         UserController uc = new UserController();
-        UserInfo objUser2 = new UserInfo();
-        objUser2 = uc.GetUser(PortalId,intUserID);
+        UserInfo objUser2 = uc.GetUser(PortalId,intUserID);
 
         tbPanelno.Text=objUser2.Profile.ProfileProperties.GetByName("PanelNo").PropertyValue;
         tbrpm.Text=objUser2.Profile.ProfileProperties.GetByName("RPMCode").PropertyValue;
@@ -603,7 +597,7 @@ namespace BriviZo.DNN.Modules.UserManager
         {
           foreach (ListItem liRole in this.cblRoles.Items)
           {
-            if (liRole.Text.ToString()==strUserRole)
+            if (liRole.Text==strUserRole)
             {
               liRole.Selected =true;
             }
@@ -660,8 +654,7 @@ namespace BriviZo.DNN.Modules.UserManager
         // generate a random number between the minimum (inclusive) and maximum (exclusive) values
         long range = (long)maxValue - minValue;
         long rndOffset = BitConverter.ToUInt32(rndBytes, 0) % range;
-        int rndValue = (int)(minValue + rndOffset);
-        return rndValue;
+        return (int)(minValue + rndOffset);
     }
     private void SaveUser()
     {
@@ -688,8 +681,7 @@ namespace BriviZo.DNN.Modules.UserManager
         if (invUserID.Text == "0")
         {
             try {
-                Int32 iUserId = -1;
-                iUserId = UserController.GetUserByName(PortalId, this.tbLogin.Text).UserID;
+                Int32 iUserId = UserController.GetUserByName(PortalId, this.tbLogin.Text).UserID;
                 if (iUserId > -1 )
                 {
                   lblError.Text="Username exestiert bereits";
@@ -703,7 +695,7 @@ namespace BriviZo.DNN.Modules.UserManager
                   DrawUsers();
                 }
             }
-            catch(Exception ex){
+            catch(Exception){
               //If the user lookup fails, the user does not exist yet
               UserController.CreateUser(ref objUser);
               Int32 iTempUserId = UserController.GetUserByName(PortalId, objUser.Username).UserID;
@@ -737,17 +729,17 @@ namespace BriviZo.DNN.Modules.UserManager
 
           if (liRole.Selected)
           {    
-            if (objRoleController.GetUserRole(PortalId, objUser.UserID, int.Parse(liRole.Value.ToString())) == null)
+            if (objRoleController.GetUserRole(PortalId, objUser.UserID, int.Parse(liRole.Value)) == null)
             {
-              objRoleController.AddUserRole(PortalId, objUser.UserID, int.Parse(liRole.Value.ToString()), DotNetNuke.Common.Utilities.Null.NullDate);
+              objRoleController.AddUserRole(PortalId, objUser.UserID, int.Parse(liRole.Value), DotNetNuke.Common.Utilities.Null.NullDate);
             }
           }
           else
           {
 
-            if (objRoleController.GetUserRole(PortalId, objUser.UserID, int.Parse(liRole.Value.ToString())) != null)
+            if (objRoleController.GetUserRole(PortalId, objUser.UserID, int.Parse(liRole.Value)) != null)
             {
-              objRoleController.DeleteUserRole(PortalId, objUser.UserID, int.Parse(liRole.Value.ToString()));
+              objRoleController.DeleteUserRole(PortalId, objUser.UserID, int.Parse(liRole.Value));
             }
           
           }

@@ -215,8 +215,7 @@ private DataTable ExecSQL(string strQuery)
 
         for ( int i=0; i<=objDataReader.FieldCount-1; i++ )
         {
-            string strName;
-            strName = objDataReader.GetName(i);
+            string strName = objDataReader.GetName(i);
             objFieldArray.Add(strName);
             objDataTable.Columns.Add(strName);
         }
@@ -282,8 +281,7 @@ private DataTable GetLettersTable()
 
             strQuery += " ORDER BY letter ";
 
-    DataTable dt =  ExecSQL(strQuery);
-    return dt;
+    return ExecSQL(strQuery);
 }
 
   	private void lstLetters_ItemDataBound(object sender, System.Web.UI.WebControls.DataListItemEventArgs e)
@@ -329,8 +327,7 @@ private DataTable GetLettersTable()
                   pnlUsersList.Visible = true;
                   
                   DataTable dt = GetUsersTable();
-                  int intPageCount;
-                  intPageCount = dt.Rows.Count / grdUsersList.PageSize;
+                  int intPageCount = dt.Rows.Count / grdUsersList.PageSize;
                   if ((dt.Rows.Count % grdUsersList.PageSize) > 0)
                       intPageCount += 1;
                   if (intPageCount < (grdUsersList.CurrentPageIndex + 1))
@@ -441,8 +438,7 @@ private DataTable GetLettersTable()
                     {
                         strQuery += " and (userid not in (SELECT userid FROM " + tblUserRoles + " WHERE (roleid=" + PortalController.GetCurrentPortalSettings().AdministratorRoleId + ")))";
                     }
-                  DataTable dt;
-                  dt = ExecSQL(strQuery);
+                  DataTable dt = ExecSQL(strQuery);
 
                   dt.Columns.Add("panelno");
                   dt.Columns.Add("rolesid");
@@ -462,12 +458,10 @@ private DataTable GetLettersTable()
                       UserInfo objUser = objUserController.GetUser(PortalId, Convert.ToInt32(row["userid"].ToString()));
                       row["activated"] = objUser.Membership.Approved;
                       
-                      DataTable dtRoles;
-
                       string strRolesID = "";
                       string strRolesName = "";
 
-                      dtRoles = ExecSQL(strQuery + row["userid"].ToString());
+                      DataTable dtRoles = ExecSQL(strQuery + row["userid"].ToString());
 
                       foreach (DataRow rowRole in dtRoles.Rows)
                       {
@@ -655,9 +649,7 @@ private DataTable GetLettersTable()
             {
    
                 UserController objUserController = new UserController();
-                UserInfo objUser = new UserInfo(); 
-          
-          objUser = objUserController.GetUser(PortalId, intUserID);
+          UserInfo objUser = objUserController.GetUser(PortalId, intUserID);
           if ( objUser == null)
             {
               lblError.Text = "User search error";
@@ -678,7 +670,7 @@ private DataTable GetLettersTable()
                 {
                     foreach (ListItem item in this.cblRoles.Items)
                     {
-                        if (item.Text.ToString() == s)
+                        if (item.Text == s)
                         {
                             item.Selected = true;
                         }
@@ -748,9 +740,6 @@ private DataTable GetLettersTable()
 
                UserController objUsers = new UserController();
 
-               UserMembership objMembership = new UserMembership();
-               UserProfile objProfile = new UserProfile();
-
                UserInfo objUser = new UserInfo();
 
                objUser.Username		= tbLogin.Text;
@@ -777,8 +766,6 @@ private DataTable GetLettersTable()
                        return;
                    }
                    
-                  UserInfo objUserAS = objUsers.GetUserByUsername(intCurrentPortalID, objUser.Username);
-                  int _userId = objUserAS.UserID;
 
 tbLogin.Text=tbLogin.Text.Trim();
             }
@@ -800,13 +787,13 @@ tbLogin.Text=tbLogin.Text.Trim();
                              UserInfo objUserInfo = new UserController().GetUserByUsername(PortalId , tbLogin.Text);
                              if (li.Selected == true)
                              {
-                              if (objRole.GetUserRole(PortalId, objUserInfo.UserID, int.Parse(li.Value.ToString())) == null)
-                                  objRole.AddUserRole(PortalId, objUserInfo.UserID, int.Parse(li.Value.ToString()), Null.NullDate);
+                              if (objRole.GetUserRole(PortalId, objUserInfo.UserID, int.Parse(li.Value)) == null)
+                                  objRole.AddUserRole(PortalId, objUserInfo.UserID, int.Parse(li.Value), Null.NullDate);
                              }
                              else if (li.Selected == false)
                              {
-                                 if (objRole.GetUserRole(PortalId, objUserInfo.UserID, int.Parse(li.Value.ToString())) != null)
-                                     objRole.DeleteUserRole(PortalId, objUserInfo.UserID, int.Parse(li.Value.ToString()));
+                                 if (objRole.GetUserRole(PortalId, objUserInfo.UserID, int.Parse(li.Value)) != null)
+                                     objRole.DeleteUserRole(PortalId, objUserInfo.UserID, int.Parse(li.Value));
                              }
                            }
                            catch (Exception) { }

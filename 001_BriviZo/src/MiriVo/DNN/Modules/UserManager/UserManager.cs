@@ -259,10 +259,7 @@ public abstract class UserManager : DotNetNuke.Entities.Modules.PortalModuleBase
     private DataTable GetLettersTable()
     {
         string fieldname = this.ddlSearchField.SelectedValue;
-        string letters_query;
-        DataTable dt;
-
-        letters_query=
+        string letters_query=
             " SELECT DISTINCT LEFT(" + fieldname  + ",1) letter " +
             " FROM " + tblUsers + " u " +
             " WHERE (u.userid in " +
@@ -274,8 +271,7 @@ public abstract class UserManager : DotNetNuke.Entities.Modules.PortalModuleBase
 
         letters_query = letters_query + " ORDER BY letter ";
 
-        dt = ExecSQL(letters_query);
-		return dt;
+        return ExecSQL(letters_query);
     }
     
     private void lstLetters_ItemDataBound(object sender, DataListItemEventArgs e)
@@ -512,8 +508,7 @@ public abstract class UserManager : DotNetNuke.Entities.Modules.PortalModuleBase
 
     private void grdUsersList_ItemCommand(object source, DataGridCommandEventArgs e)
     {
-                string commandArg=((Control)e.CommandSource).ID;
-            switch (commandArg)
+            switch (((Control)e.CommandSource).ID)
             {
                 case "btnEdit":
                     {
@@ -621,8 +616,7 @@ public abstract class UserManager : DotNetNuke.Entities.Modules.PortalModuleBase
         {
 
             UserController uc = new UserController();
-            UserInfo ui = new UserInfo();
-            ui = uc.GetUser(PortalController.GetCurrentPortalSettings().PortalId, intUserID);
+            UserInfo ui = uc.GetUser(PortalController.GetCurrentPortalSettings().PortalId, intUserID);
             if(ui==null)
             {
                 lblError.Text = "User search error";
@@ -834,8 +828,7 @@ public abstract class UserManager : DotNetNuke.Entities.Modules.PortalModuleBase
 
     private void ShowAddUserError(int intError)
     {
-        MembershipCreateStatus er = 0;
-        er = (MembershipCreateStatus)(intError*-1);
+        MembershipCreateStatus er = (MembershipCreateStatus)(intError*-1);
         lblError.Text = "Add user error:" + er.ToString();
     }
 
@@ -923,9 +916,6 @@ public abstract class UserManager : DotNetNuke.Entities.Modules.PortalModuleBase
                     ShowAddUserError(intError);
                     return;
                 }
-
-                int intUserID = uc.GetUserByUsername(intCurrentPortalID, ui.Username).UserID;
-
             }
             else
                 uc.UpdateUser(ui);
