@@ -8,7 +8,7 @@ public class BriviZoTests
 
     static Site View() { Site.ResetSettings(Site001, 1); return Site.Open(Site001, "mid=1"); }
 
-    [Fact] // issue 3, B1
+    [Fact]
     public void ListShowsUsersWithFullNamesAndRolesButNotTheAdministrator()
     {
         var page = View();
@@ -18,7 +18,7 @@ public class BriviZoTests
         Assert.Contains("checked", page.Row("jdoe"));
     }
 
-    [Fact] // B2
+    [Fact]
     public void LettersFilterAndFollowTheSearchField()
     {
         var page = View();
@@ -30,7 +30,7 @@ public class BriviZoTests
     }
 
 
-    [Fact] // B3
+    [Fact]
     public void SearchInTheChosenFieldAndDisplayAll()
     {
         var page = View().Set("ddlSearchField", "lastname").Set("tbSearch", "mit").PostBack("btnSearch");
@@ -40,10 +40,10 @@ public class BriviZoTests
         Assert.True(page.Column(2).Count > 1);
     }
 
-    [Fact] // B4
+    [Fact]
     public void SortPageAndPageSize() => Site.SortPageAndPageSize(View());
 
-    [Fact] // B5
+    [Fact]
     public void AddUserWithRolesAndRefuseAnEmptyLogin()
     {
         var form = View().PostBack("btnAddUser");
@@ -56,7 +56,7 @@ public class BriviZoTests
         Assert.Contains("Editors,Translators,", row);
         Assert.Contains("checked", row);
         Assert.NotEqual("", Site.Sql(Site001, "SELECT password FROM users WHERE username = 'bnew'"));
-        // issue 13: a typed password is the one stored; an existing login is refused and its roles stay
+        // a typed password is the one stored; an existing login is refused and its roles stay
         View().PostBack("btnAddUser").Set("tbLogin", "btyped").Set("tbPassword", "typed123").Click("btnSaveChanges");
         Assert.Equal("typed123", Site.Sql(Site001, "SELECT password FROM users WHERE username = 'btyped'"));
         form = View().PostBack("btnAddUser");
@@ -65,7 +65,7 @@ public class BriviZoTests
         Assert.Contains("Registered Users,Translators,", View().Find("msmith").Row("msmith"));
     }
 
-    [Fact] // B6
+    [Fact]
     public void EditUserEmailActivatedAndRoles()
     {
         var form = View().Edit("etaylor");
@@ -80,7 +80,7 @@ public class BriviZoTests
         Assert.Equal("emma@example.org", View().Edit("etaylor").Value("tbEmail"));
     }
 
-    [Fact] // B7
+    [Fact]
     public void ResetPasswordShowsANewGeneratedOne()
     {
         var form = View().Edit("fanderson");
@@ -95,7 +95,7 @@ public class BriviZoSettingsTests
 {
     const string Site001 = "001";
 
-    [Fact] // B8
+    [Fact]
     public void DeleteUserOnceTheSettingsAllowIt()
     {
         Site.ResetSettings(Site001, 1);
@@ -106,7 +106,7 @@ public class BriviZoSettingsTests
         Assert.Equal("0", Site.Sql(Site001, "SELECT count(*) FROM users WHERE username = 'gthomas'"));
     }
 
-    [Fact] // issue 3, S1: the Settings control shows the seeded roles and saves each option, which the view honours
+    [Fact] // the Settings control shows the seeded roles and saves each option, which the view honours
     public void SettingsAreSavedShownAgainAndHonoured()
     {
         Site.ResetSettings(Site001, 1);

@@ -11,7 +11,7 @@ public class MiriVoTests
         .Set("tbFirstName", "Olga").Set("tbLastName", "Quinn").Set("tbEmail", login + "@example.org").Set("tbLogin", login)
         .Set("tbPassword", password).Set("tbConfirmation", password);
 
-    [Fact] // issue 3, M1
+    [Fact]
     public void ListShowsUsersWithFullNamesAndRolesButNotTheAdministrator()
     {
         var page = View();
@@ -20,7 +20,7 @@ public class MiriVoTests
         Assert.Null(page.Row("admin"));
     }
 
-    [Fact] // M2
+    [Fact]
     public void LettersSearchAndDisplayAll()
     {
         var page = View();
@@ -32,10 +32,10 @@ public class MiriVoTests
         Assert.True(page.PostBack("btnDisplayAll").Column(2).Count > 1);
     }
 
-    [Fact] // M3
+    [Fact]
     public void SortPageAndPageSize() => Site.SortPageAndPageSize(View());
 
-    [Fact] // M4: every field saved, the region list following the country
+    [Fact] // every field saved, the region list following the country
     public void AddUserWithAllFields()
     {
         var form = NewUser("oquinn");
@@ -65,7 +65,7 @@ public class MiriVoTests
         Assert.Equal("Add user error:InvalidPassword", NewUser("onopass", "").PostBack("btnSaveChanges").Error);
     }
 
-    [Fact] // M5: each field drawn back as saved, a new password set
+    [Fact] // each field drawn back as saved, a new password set
     public void EditUserAndChangeThePassword()
     {
         var form = View().Edit("bmiller");
@@ -81,7 +81,7 @@ public class MiriVoTests
         Assert.Equal("DE|BE|-300", form.Value("ddlCountries") + "|" + form.Value("ddlRegions") + "|" + form.Value("ddlTimeZones"));
     }
 
-    [Fact] // M6: only the offered roles, ticks saved and shown again, unticking removes; a new user has no roles page
+    [Fact] // only the offered roles, ticks saved and shown again, unticking removes; a new user has no roles page
     public void RolesPageOfAnExistingUser()
     {
         Assert.DoesNotContain("btnRoles", View().PostBack("btnAddUser").Html);
@@ -96,7 +96,7 @@ public class MiriVoTests
         Assert.Contains("<td>Registered Users,</td>", list.Find("cwilson").Row("cwilson"));
     }
 
-    [Fact] // M7
+    [Fact]
     public void DeleteUserOnceTheSettingsAllowIt()
     {
         Assert.Equal("", View().Find("dmoore").InRow("dmoore", "btnDelete"));

@@ -5,7 +5,7 @@ using Xunit;
 
 public class TagCloudTests
 {
-    // T1: stored numbers map to the names the doc comments promise (TagMode's explicit values,
+    // stored numbers map to the names the doc comments promise (TagMode's explicit values,
     // RenderMode's declaration order).
     [Fact]
     public void StoredNumbersKeepTheirNames()

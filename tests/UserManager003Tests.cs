@@ -8,7 +8,7 @@ public class UserManager003Tests
 
     static Site View() => Site.Open(Site003, "mid=1");
 
-    [Fact] // issue 3, U1; O and W shown as Ost and West
+    [Fact] // O and W shown as Ost and West
     public void ListShowsProfilePropertiesRolesAndActivated()
     {
         var page = View().Set("ddlPageSize", "50").PostBack("ddlPageSize");
@@ -19,7 +19,7 @@ public class UserManager003Tests
         Assert.Equal("", page.Error);
     }
 
-    [Fact] // U2
+    [Fact]
     public void LettersSearchAndDisplayAll()
     {
         var page = View();
@@ -31,10 +31,10 @@ public class UserManager003Tests
         Assert.True(page.PostBack("btnDisplayAll").Column(2).Count > 1);
     }
 
-    [Fact] // U3
+    [Fact]
     public void SortPageAndPageSize() => Site.SortPageAndPageSize(View());
 
-    [Fact] // U4: generated login and password, a new login on request, profile properties and roles saved
+    [Fact] // generated login and password, a new login on request, profile properties and roles saved
     public void AddUserWithGeneratedLoginProfileAndRoles()
     {
         var form = View().PostBack("btnAddUser");
@@ -60,7 +60,7 @@ public class UserManager003Tests
         Assert.Equal("1|jdoe@example.org", Site.Sql(Site003, "SELECT count(*) || '|' || max(email) FROM users WHERE username = 'jdoe'"));
     }
 
-    [Fact] // U5
+    [Fact]
     public void EditUserProfileRolesAndPassword()
     {
         var form = View().Edit("msmith");
@@ -86,7 +86,7 @@ public class UserManager003Tests
         Assert.True(form.Checked(form.Option("Registered Users")));
     }
 
-    [Fact] // U6
+    [Fact]
     public void ResetPasswordGivesANewOne()
     {
         View().Edit("kclark").Click("btnResetPassword");
@@ -95,7 +95,7 @@ public class UserManager003Tests
         Assert.Equal(password, Site.Sql(Site003, "SELECT password FROM users WHERE username = 'kclark'"));
     }
 
-    [Fact] // U7
+    [Fact]
     public void DeleteUserWithItsImageButton()
     {
         var page = View().Find("lwright");
