@@ -765,7 +765,6 @@ private DataTable GetLettersTable()
                        lblError.Text = "Add user error:" + objStatus.ToString();
                        return;
                    }
-                   
 
 tbLogin.Text=tbLogin.Text.Trim();
             }
